@@ -1,0 +1,13 @@
+namespace JalleTro.Domain
+{
+    /// <summary>
+    /// A byte block with an id, position and size.
+    /// </summary>
+    public interface IDataChank
+    {
+        int Id { get; }
+        int Position { get; }
+        int Size { get;  }
+        byte[] Blob { get; }
+    }
+}
