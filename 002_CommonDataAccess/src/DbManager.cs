@@ -50,15 +50,15 @@ namespace Common.DataAccess
         {
             to.RunInTransation(() =>
             {
-                // Passing true makes each insert an INSERT OR REPLACE, so rows whose keys already
-                // exist in the target are overwritten rather than rejected.
-                to.Connection.InsertAll(from.AsEnumerable<RulebaseSyncEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<CaseModelEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<StreamPartEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<DeviceInfoEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<LogErrorLogEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<SoftwareInfoEntity>(), true);
-                to.Connection.InsertAll(from.AsEnumerable<DeviceSessionEntity>(), true);
+                // "OR REPLACE" makes each insert an INSERT OR REPLACE that keeps the source Ids, so
+                // rows whose keys already exist in the target are overwritten rather than rejected.
+                to.Connection.InsertAll(from.AsEnumerable<RulebaseSyncEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<CaseModelEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<StreamPartEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<DeviceInfoEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<LogErrorLogEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<SoftwareInfoEntity>(), "OR REPLACE");
+                to.Connection.InsertAll(from.AsEnumerable<DeviceSessionEntity>(), "OR REPLACE");
 
             });
         }

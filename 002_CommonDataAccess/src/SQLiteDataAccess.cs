@@ -38,7 +38,7 @@ namespace Common.DataAccess
             }
             catch (SQLiteException ex)
             {
-                if (ex.Result == SQLite3.Result.NotADatabase)
+                if (ex.Result == SQLite3.Result.NonDBFile)
                 {
                     throw new InvalidDbKeyException(ex);
                 }
@@ -266,7 +266,7 @@ namespace Common.DataAccess
             }
             catch (SQLiteException ex)
             {
-                if (ex.Result == SQLite3.Result.NotADatabase)
+                if (ex.Result == SQLite3.Result.NonDBFile)
                 {
                     return ConstructConnection(true);
                 }

@@ -6,24 +6,56 @@ using Newtonsoft.Json.Converters;
 namespace JalleTro.Engine
 {
     /// <summary>
-    /// Member names are Pascal case, but the JSON text comes from the EnumMember values. Changing a
-    /// Value string breaks stored data, while renaming a member does not.
+    /// The JSON text comes from the EnumMember values. Changing a Value string breaks stored data,
+    /// while renaming a member does not. A member whose name equals another member's Value string
+    /// makes Json.NET reject the whole enum, so INTEGER, DECIMAL, STRING, DATE and REFERENCE carry
+    /// the Value and their Pascal case names are the aliases.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum AttributeType
     {
         [EnumMember(Value = "INTEGER")]
-        Integer,
+        INTEGER,
         [EnumMember(Value = "DECIMAL")]
-        Decimal,
+        DECIMAL,
         [EnumMember(Value = "STRING")]
-        String,
+        STRING,
         [EnumMember(Value = "DATE_PARTIAL")]
         DatePartial,
         [EnumMember(Value = "DATE")]
-        Date,
+        DATE,
         [EnumMember(Value = "REFERENCE")]
-        Reference
+        REFERENCE,
+        [EnumMember(Value = "BINARY")]
+        BINARY,
+        [EnumMember(Value = "PARTY")]
+        PARTY,
+        [EnumMember(Value = "COLLECTION_UUID")]
+        COLLECTION_UUID,
+
+        // Other names the engine code uses for the types above. Booleans, multiselects, lookups,
+        // classifiers and dictionaries are reference attributes, and a duration is a partial date.
+        Integer = INTEGER,
+        Whole = INTEGER,
+        NUMBER = INTEGER,
+        Decimal = DECIMAL,
+        Number = DECIMAL,
+        Numeric = DECIMAL,
+        Float = DECIMAL,
+        String = STRING,
+        Text = STRING,
+        PartialDate = DatePartial,
+        PARTIALDATE = DatePartial,
+        PARTIAL_DATE = DatePartial,
+        Duration = DatePartial,
+        Date = DATE,
+        Reference = REFERENCE,
+        ReferenceId = REFERENCE,
+        Boolean = REFERENCE,
+        Multiselect = REFERENCE,
+        LookupGroup = REFERENCE,
+        Classifier = REFERENCE,
+        Dictionary = REFERENCE
     }
 
     /// <summary>
@@ -46,7 +78,7 @@ namespace JalleTro.Engine
     /// <summary>
     /// The ABS_ ranges hold fixed bounds. REL_DATE is a date range taken relative to another value.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum AttributeRangeType
     {
         [EnumMember(Value = "ABS_INTEGER")]
@@ -56,7 +88,14 @@ namespace JalleTro.Engine
         [EnumMember(Value = "ABS_DATE")]
         ABS_DATE,
         [EnumMember(Value = "REL_DATE")]
-        REL_DATE
+        REL_DATE,
+
+        // JsonRulebaseRangeConverter parses the JSON "type" by member name, so the names above stay
+        // and the converter's names are aliases.
+        Integer = ABS_INTEGER,
+        Decimal = ABS_DECIMAL,
+        Date = ABS_DATE,
+        DateRelative = REL_DATE
     }
 
     /// <summary>

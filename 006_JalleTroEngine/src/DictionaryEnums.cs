@@ -7,7 +7,7 @@ namespace JalleTro.Engine
     /// <summary>
     /// Operators are read strictly. A misspelled operator string throws during deserialization.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum ConditionOperator
     {
         [EnumMember(Value = "IS")]
@@ -32,9 +32,22 @@ namespace JalleTro.Engine
         LESS_EQ,
         [EnumMember(Value = "GREATER_EQ")]
         GREATER_EQ,
+
+        // Names the condition evaluator uses for the operators above
+        Equal = IS,
+        NotEqual = IS_NOT,
+        AnyOf = ANY_MEMBER_OF,
+        AllOf = ALL_MEMBER_OF,
+        NotAnyOf = NOT_IN,
+        InRange = IN_RANGE,
+        NotInRange = NOT_IN_RANGE,
+        GreaterThan = GREATER,
+        LessThan = LESS,
+        LowerThanOrEqual = LESS_EQ,
+        GreaterThanOrEqual = GREATER_EQ
     }
 
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum ConditionGroupOperator
     {
         /// <summary>
@@ -44,15 +57,23 @@ namespace JalleTro.Engine
         [EnumMember(Value = "ANY")]
         ANY,
         [EnumMember(Value = "ALL")]
-        ALL
+        ALL,
+        And = ALL
     }
 
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
 	public enum DuplicatesDecisionType
 	{
 		[EnumMember(Value = "MULTIPLE")]
 		MULTIPLE,
 		[EnumMember(Value = "SINGLE")]
-		SINGLE
+		SINGLE,
+
+		// Names the engine code uses: a single decision per type, or duplicates that may be
+		// substantially the same entry.
+		One = SINGLE,
+		SelectOnlyOne = SINGLE,
+		TypeSeek = SINGLE,
+		SUBSTANTIALLY_DUPLICATE_OF = MULTIPLE
 	}
 }

@@ -19,10 +19,10 @@ namespace JalleTro.Engine
     }
 
     /// <summary>
-    /// The standard StringEnumConverter is used here, so an unknown type string makes
+    /// The standard StringEnumConverter reading is used here, so an unknown type string makes
     /// deserialization throw. It does not fall back to a default value.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum FormElementPropertyType
     {
         [EnumMember(Value = "ABSOLUTE")]
@@ -32,7 +32,8 @@ namespace JalleTro.Engine
         [EnumMember(Value = "RELATIVE_NUMERIC")]
         RELATIVE_NUMERIC,
         [EnumMember(Value = "TRANSLATION")]
-        TRANSLATION
+        TRANSLATION,
+        Absolute = ABSOLUTE
     }
 
     /// <summary>
@@ -98,7 +99,39 @@ namespace JalleTro.Engine
         [EnumMember(Value = "UNRECOGNIZED")]
 		UNRECOGNIZED,
 		[EnumMember(Value = "ADD_BUTTON_LABEL")]
-		ADD_BUTTON_LABEL
+		ADD_BUTTON_LABEL,
+
+        // Names the engine code uses for the properties above
+        InitialFocus = INITIAL_FOCUS,
+        InitialFocusRef = INITIAL_FOCUS_REF,
+        InitialFocusOffset = INITIAL_FOCUS_OFFSET,
+        InitialFocusUnits = INITIAL_FOCUS_UNITS,
+        Step = STEP,
+        Height = HEIGHT,
+        Format = INPUT_FORMAT,
+        ParsingFormat = INPUT_FORMAT,
+        PostProcessor = INPUT_FORMAT,
+        DisplayFormat = DISPLAY_INPUT_MASK,
+        MaxLength = MAX_LENGTH,
+        MaximumLength = MAX_LENGTH,
+        Precision = PRECISION,
+        DecimalPrecision = PRECISION,
+        AutoExpandable = AUTO_EXPANDABLE,
+        NoItemValue = NO_VALUE_ITEM,
+        MinInstances = MIN_INSTANCES,
+        MinimumInstancesCount = MIN_INSTANCES,
+        MaxInstances = MAX_INSTANCES,
+        MaximumInstancesCount = MAX_INSTANCES,
+        MinValue = MIN_VALUE,
+        RangeMinimumValue = MIN_VALUE,
+        MaxValue = MAX_VALUE,
+        RangeMaximumValue = MAX_VALUE,
+        MinValueReltype = MIN_MAX_RANGE_TYPE,
+        View = CSS_STYLE,
+        EntryIcon = ADD_BUTTON_ICON,
+        ExitIcon = REMOVE_BUTTON_ICON,
+        EntryLabel = ADD_BUTTON_LABEL,
+        DecimalSymbol = DECIMAL_SYMBOL
     }
 
     /// <summary>
@@ -110,7 +143,7 @@ namespace JalleTro.Engine
         string AttributeDefinitionUuid { get; set; }
     }
 
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum FormElementDefinitionType
     {
         [EnumMember(Value = "FORM")]
@@ -120,6 +153,8 @@ namespace JalleTro.Engine
         [EnumMember(Value = "QUESTION")]
         QUESTION,
         [EnumMember(Value = "DATA_SELECTOR")]
-        DATA_SELECTOR
+        DATA_SELECTOR,
+        Section = SECTION,
+        Question = QUESTION
     }
 }

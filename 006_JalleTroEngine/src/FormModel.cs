@@ -8,7 +8,7 @@ namespace JalleTro.Engine
     /// The JSON names differ from the member names, for example "BASE_FORM" maps to BaseForm. Only
     /// the EnumMember values appear on the wire.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum FormDefinitionType
     {
         [EnumMember(Value = "BASE_FORM")]
@@ -18,10 +18,18 @@ namespace JalleTro.Engine
         [EnumMember(Value = "BOOTSTRAP_FORM")]
         BootstrapForm,
         [EnumMember(Value = "CASE_FORM")]
-        CaseForm
+        CaseForm,
+
+        // Names the engine code uses. Application forms are the base forms, and a popup is a
+        // drill-down form shown inline.
+        Application = BaseForm,
+        Bootstrap = BootstrapForm,
+        Ddf = DrilldownForm,
+        DrillDownForm = DrilldownForm,
+        Popup = DrilldownForm
     }
 
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum ApplicationFormElementType
     {
         /// <summary>
@@ -33,6 +41,12 @@ namespace JalleTro.Engine
         [EnumMember(Value = "DRILLDOWN")]
         DrilldownForm,
         [EnumMember(Value = "DH_REQUEST")]
-        DHRequest
+        DHRequest,
+
+        // Names the engine code uses; a drill-down element is the placeholder of a drill-down form.
+        Form = BaseForm,
+        Base = BaseForm,
+        Drilldown = DrilldownForm,
+        Placeholder = DrilldownForm
     }
 }

@@ -10,6 +10,7 @@ namespace JalleTro.Engine
     public enum RuleType
     {
         DECISION,
-        CALCULATION
+        CALCULATION,
+        Static = CALCULATION
     }
 }

@@ -74,6 +74,33 @@ namespace JalleTro.Engine
         /// remain a member.
         /// </summary>
         [EnumMember(Value = "UNRECOGNIZED")]
-        UNRECOGNIZED
+        UNRECOGNIZED,
+        [EnumMember(Value = "DATE_MAX_LENGTH")]
+        DateMaxLength,
+        [EnumMember(Value = "DATE_TIME_MAX_LENGTH")]
+        DateTimeMaxLength,
+        [EnumMember(Value = "TIME_MAX_LENGTH")]
+        TimeMaxLength,
+        [EnumMember(Value = "STRING_DICTIONARY_HEIGHT")]
+        DictionaryHeight,
+
+        // Names the engine code uses for the properties above. Vertical integers are spinners and
+        // horizontal ones sliders.
+        IntegerVerticalInitialFocus = INTEGER_SPINNER_INITIAL_FOCUS,
+        IntegerHorizontalInitialFocus = INTEGER_SLIDER_INITIAL_FOCUS,
+        IntegerVerticalStep = INTEGER_SPINNER_DELTA,
+        IntegerHorizontalStep = INTEGER_SLIDER_DELTA,
+        DropdownHeight = DROPDOWN_HEIGHT,
+        DateInitialDateOffset = DATE_INITIAL_FOCUS_OFFSET,
+        DateInitialDateUnit = DATE_INITIAL_FOCUS_UNITS,
+        DateFormat = DATE_INPUT_FORMAT,
+        DateDefaultInputFormat = DATE_INPUT_FORMAT,
+        PartialFormat = DATE_PARTIAL_INPUT_FORMAT,
+        PartialDateDefaultInputFormat = DATE_PARTIAL_INPUT_FORMAT,
+        IntegerMaxLength = INTEGER_TEXTBOX_MAX_LENGTH,
+        DoublePrecision = DECIMAL_TEXTBOX_PRECISION,
+        SectionMinimumInstancesDefault = SECTION_MIN_INSTANCES,
+        DecimalSymbol = DECIMAL_SYMBOL,
+        MultilineTextAutoExpand = STRING_TEXTBOX_MULTI_AUTO_EXPANDABLE
     }
 }

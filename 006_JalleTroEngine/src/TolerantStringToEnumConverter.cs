@@ -6,9 +6,9 @@ namespace JalleTro.Engine
 {
 	/// <summary>
 	/// This converter extends StringEnumConverter so that reading never throws for the two
-	/// property-name enums. Writing is inherited unchanged.
+	/// property-name enums. Writing is inherited from EnumMemberStringEnumConverter.
 	/// </summary>
-	public class TolerantStringToEnumConverter : StringEnumConverter
+	public class TolerantStringToEnumConverter : EnumMemberStringEnumConverter
 	{
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{

@@ -11,13 +11,14 @@ namespace JalleTro.Engine
     /// CLASSIFIER_AND_PHRASE checks the classifier together with the phrase. CLASSIFIER checks the
     /// classifier alone.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberStringEnumConverter))]
     public enum UniquenessCheckType
     {
         [EnumMember(Value = "CLASSIFIER_AND_PHRASE")]
         CLASSIFIER_AND_PHRASE,
         [EnumMember(Value = "CLASSIFIER")]
-        CLASSIFIER
+        CLASSIFIER,
+        MatchAll = CLASSIFIER
     }
 
     #endregion Dictionary enums

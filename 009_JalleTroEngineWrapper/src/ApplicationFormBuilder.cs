@@ -34,6 +34,14 @@ namespace JalleTro.Engine.Wrapper
 
         private readonly IEngineSerializationService serializer;
 
+        private readonly ICaseAnswerBuilderService caseAnswerBuilder;
+
+        /// <summary>
+        /// The options last listed for each data selector, by selector uuid.
+        /// </summary>
+        private readonly IDictionary<string, IList<ReferenceDataBuilder.ReuseEntityHolder>> reuseEntityHolders =
+            new Dictionary<string, IList<ReferenceDataBuilder.ReuseEntityHolder>>();
+
         private static readonly ILogger Logger = LogManager.GetLogger<ApplicationFormBuilder>();
 
         public ApplicationFormBuilder(
@@ -45,8 +53,10 @@ namespace JalleTro.Engine.Wrapper
             IDrillDownAnswerProcessor ddfAnswerProcessor,
             ITranslationService translationService,
             IDynamicTextInvalidator dynamicInvalidator,
-            IEngineSerializationService serializer)
+            IEngineSerializationService serializer,
+            ICaseAnswerBuilderService caseAnswerBuilder)
         {
+            this.caseAnswerBuilder = caseAnswerBuilder;
             this.serializer = serializer;
             this.dynamicInvalidator = dynamicInvalidator;
             this.translationService = translationService;
@@ -252,6 +262,42 @@ namespace JalleTro.Engine.Wrapper
                 FormModel = formModel,
                 NavigationList = NavigationFormNormalizer.EnhanceHostNavigationModels(lifeModel.NavigationModel, rulebase, caseModel.Language, this.serializer, true).NavigationList
             };
+        }
+
+        /// <summary>
+        /// The options of a data selector are the entities that hold reusable data. They are kept
+        /// until the selector is listed again, so that the chosen option can be traced back to its
+        /// entity. Any other question gets its reference data, without the single-use values
+        /// already taken.
+        /// </summary>
+        public HostReferenceDataModel GetReferenceDataForLocator(string questionLocator, string navigationUuid, CaseModel caseModel, int lifeIndex, IRulebaseSyncResult rulebaseSyncResult)
+        {
+            SyncResult rulebase = (SyncResult)rulebaseSyncResult;
+            string elementUuid = LocatorUtils.GetLastUuid(questionLocator);
+            FormElementDefinitionModel elementDefinition = rulebase.GetElementDefinitionByElementUuid(elementUuid);
+
+            this.dataLocator.SetCurrentRulebaseAndCase(rulebase, caseModel, lifeIndex);
+
+            IList<HostReferenceDataDefinition> referenceData;
+            if (elementDefinition is ReusableDataSelectorModel reuseDefinition)
+            {
+                IList<ReferenceDataBuilder.ReuseEntityHolder> holders = ReferenceDataBuilder.GetAllReusableDataEntities(reuseDefinition, caseModel, rulebase, this.dataLocator, this.caseAnswerBuilder);
+                referenceData = ReferenceDataBuilder.GatherReferenceDataFromHolders(reuseDefinition, holders);
+                this.reuseEntityHolders[reuseDefinition.Uuid] = holders;
+            }
+            else
+            {
+                referenceData = ReferenceDataBuilder.GatherReferenceData((QuestionDefinitionModel)elementDefinition, rulebase, caseModel, lifeIndex, this.dataLocator, questionLocator, navigationUuid);
+            }
+
+            return new HostReferenceDataModel { Uuid = elementUuid, ReferenceData = referenceData };
+        }
+
+        public ReferenceDataBuilder.ReuseEntityHolder GetEntityHolderForReuse(string answer, ReusableDataSelectorModel reuseDefinition)
+        {
+            return this.reuseEntityHolders.TryGetValue(reuseDefinition.Uuid, out var holders)
+                ? holders.SingleOrDefault(h => string.Equals(h.GeneratedReferenceUuid, answer))
+                : null;
         }
 
         /// <summary>
@@ -514,7 +560,7 @@ namespace JalleTro.Engine.Wrapper
             string languageCode = rulebase.GetDefaultLanguageCode();
             foreach (ApplicationFormElementModel applicationFormElement in applicationFormModel.Elements.Where(e => e.Type == ApplicationFormElementType.Form && this.conditionEvaluator.EvaluateCondition(e.ConditionalObject)))
             {
-                NavigationElementModel formNavigation = caseModel.CreateNavigationModelForForm(applicationFormElement.FormDefinition.Uuid, rulebase, caseModel.Language, languageCode, this.translationService);
+                NavigationElementModel formNavigation = CaseModelExtensions.CreateNavigationModelForForm(applicationFormElement.FormDefinition.Uuid, rulebase, caseModel.Language, languageCode, this.translationService);
                 navigationList.Add(formNavigation);
             }
 
@@ -571,7 +617,7 @@ namespace JalleTro.Engine.Wrapper
                     return null; // no values in it
                 }
 
-                return RulebaseExtensions.GetPhraseListForAttribute(dictionary, syncResult, caseModel.Language, defaultLanguage, childElement.ReferenceDataSubset);
+                return RulebaseExtensions.GetPhraseListForAttribute(dictionary, syncResult, caseModel.Language, defaultLanguage, childElement.GetUuidListFromSubset());
             }
 
             // This applies only when the uuid names no data model attribute. Each life becomes an

@@ -53,7 +53,7 @@ namespace JalleTro.Engine.Wrapper
       {
         CaseUuid = caseModel.Uuid,
         CaseStatus = caseModel.CaseStatus,
-        CaseCompleteness = CaseStatusBuilder.GetStatusForCase(lifeAnswerList),
+        CaseCompleteness = CaseStatusBuilder.GetStatusForCase(lifeAnswerList.Select(l => l.LifeStatus).ToList()),
         LifeList = lifeAnswerList
       };
     }

@@ -10,7 +10,7 @@ namespace JalleTro.Engine.Wrapper
     public static class CaseAnswerNormalizer
     {
 
-        public static object GetNormalizedDisclosureAnswer(string userAnswer, AttributeDataType dataType, IAnswerModel answerModel = null)
+        public static object GetNormalizedDisclosureAnswer(this string userAnswer, AttributeDataType dataType, IAnswerModel answerModel = null)
         {
             var currentAnswer = userAnswer;
 
@@ -76,6 +76,21 @@ namespace JalleTro.Engine.Wrapper
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The reference answer in every language of the rulebase, each with the default language
+        /// as its fallback.
+        /// </summary>
+        public static IList<TranslatedText> GetNormalizedReferenceAnswerMultilang(string answer, AttributeDefinitionModel attributeDefinition,
+            SyncResult rulebase, bool isInline)
+        {
+            var defaultLanguage = rulebase.GetDefaultLanguageCode();
+            return rulebase.Languages.Select(l => new TranslatedText
+            {
+                Lang = l.Code,
+                Text = GetNormalizedReferenceAnswer(answer, attributeDefinition, rulebase, l.Code, defaultLanguage, isInline)
+            }).ToList();
         }
 
         public static string GetNormalizedDateAnswer(string answer, AttributeDefinitionModel attributeDefinition,

@@ -40,18 +40,18 @@ namespace JalleTro.Engine.Wrapper
             return CurrentCaseModel = caseModel;
         }
 
-        public IRulebaseSyncResult GetRulebase(string version)
+        public IRulebaseSyncResult GetRulebase(string version, string uuid)
         {
             // Any cached rule set is skipped when the version is null; an empty version then loads
             // the latest one.
-            if(CurrentRulebase?.RulebaseVersion.Equals(version) ?? false)
+            if((CurrentRulebase?.RulebaseVersion.Equals(version) ?? false) && string.Equals(CurrentRulebase.RulebaseUuid, uuid))
             {
                 return CurrentRulebase;
             }
 
             var rulebase = string.IsNullOrEmpty(version) ?
                 rulebaseService.GetLatestRulebaseSync() :
-                rulebaseService.GetRulebaseSyncByVersion(version);
+                rulebaseService.GetRulebaseSyncByVersion(version, uuid);
 
             if (rulebase == null)
             {

@@ -130,7 +130,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="entityList">The entity list.</param>
         /// <param name="questionUuid">The question uuid.</param>
         /// <returns></returns>
-        public static IList<DataEntity> GetInstancesWithQuestionUuidSource(IList<DataEntity> entityList, string questionUuid)
+        public static IList<DataEntity> GetInstancesWithQuestionUuidSource(this IList<DataEntity> entityList, string questionUuid)
         {
             return entityList.Where(r => r.Attributes.Any(a =>
                                                                        a.Name.EqualsInsensitive("type")
@@ -150,7 +150,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="rootEntity">The root entity.</param>
         /// <param name="randomQuestionUuid">The random question uuid.</param>
         /// <returns></returns>
-        public static DataEntityContainer GetDataContainerForFormContainer(FormElementRepeatingContainer updatedContainer, FormDefinitionModel formDefinition, CaseModel caseModel, int lifeIndex, SyncResult rulebase, IBootstrapFormProcessor bootstrapFormProcessor = null, DataEntity rootEntity = null, string randomQuestionUuid = null)
+        public static DataEntityContainer GetDataContainerForFormContainer(this FormElementRepeatingContainer updatedContainer, FormDefinitionModel formDefinition, CaseModel caseModel, int lifeIndex, SyncResult rulebase, IBootstrapFormProcessor bootstrapFormProcessor = null, DataEntity rootEntity = null, string randomQuestionUuid = null)
         {
             if (string.IsNullOrEmpty(randomQuestionUuid))
             {
@@ -331,7 +331,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="dataAttribute">The data attribute.</param>
         /// <param name="rulebase">The rulebase.</param>
         /// <returns></returns>
-        public static string GetDictionaryPhrase(string answer, DataAttribute dataAttribute, SyncResult rulebase)
+        public static string GetDictionaryPhrase(this string answer, DataAttribute dataAttribute, SyncResult rulebase)
         {
             var attributeDefinition = RulebaseExtensions.GetRootDataModel(rulebase).GetDataModelAttributeByUuid(dataAttribute.DefinitionUuid);
 
@@ -455,6 +455,18 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
+        /// Gets the entity whose children hold the container. As in GetEntityWithUuid, the
+        /// locator's repeating indexes lead the search into repeating instances; null when no
+        /// entity on that path holds it.
+        /// </summary>
+        public static DataEntity GetParentEntityForEntity(DataEntityContainer container, DataEntity rootEntity, string locator)
+        {
+            var indexes = LocatorUtils.GetListOfRepeatingIndexesFromLocator(locator);
+
+            return rootEntity.GetEntityWithComparison(arg => (arg as DataEntity)?.ChildEntities?.Contains(container) == true, indexes) as DataEntity;
+        }
+
+        /// <summary>
         /// Gets the entity matching the comparison.
         /// </summary>
         /// <param name="rootEntity">The root entity.</param>
@@ -574,7 +586,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="childElements">The child elements.</param>
         /// <param name="definitionUuid">The definition UUID.</param>
         /// <returns></returns>
-        public static IList<DataEntity> FindAllEntitiesWithUuid(IList<DataEntityBase> childElements, string definitionUuid)
+        public static IList<DataEntity> FindAllEntitiesWithUuid(this IList<DataEntityBase> childElements, string definitionUuid)
         {
             if (childElements == null)
             {
@@ -795,7 +807,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="rulebase">The rulebase.</param>
         /// <param name="addToQueueAction">The add to queue action.</param>
         /// <returns></returns>
-        public static IList<DataEntityBase> GetSubEntitiesForNewEntity(string parentUuid, SyncResult rulebase, Action<DataEntity> addToQueueAction)
+        public static IList<DataEntityBase> GetSubEntitiesForNewEntity(this string parentUuid, SyncResult rulebase, Action<DataEntity> addToQueueAction)
         {
             var rootModel = RulebaseExtensions.GetRootDataModel(rulebase);
 

@@ -18,7 +18,7 @@ namespace JalleTro.Engine.Wrapper
         /// nothing is it resolved from the answer locator.
         /// </summary>
         public static DataEntity GetRootDataEntity(string locator, string navigationLocator, CaseModel caseModel, int lifeIndex,
-            SyncResult rulebase, FormDefinitionModel formDefinition, bool shouldRecreateIfMissing, Action<DataEntity> addToQueueAction,
+            SyncResult rulebase, FormDefinitionModel formDefinition, bool shouldRecreateIfMissing = false, Action<DataEntity> addToQueueAction = null,
             DataEntity repeatingRoot = null)
         {
             var life = repeatingRoot ?? caseModel.DataModel.GetLife(lifeIndex);

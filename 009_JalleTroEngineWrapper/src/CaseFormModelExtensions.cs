@@ -379,7 +379,7 @@ namespace JalleTro.Engine.Wrapper
         /// Depth-first search that ignores case. It only goes into sections, so elements inside
         /// repeating containers or inline containers are never found.
         /// </summary>
-        public static FormElementBase GetFormElementWithUuidForList(IList<FormElementBase> formElements, string uuid)
+        public static FormElementBase GetFormElementWithUuidForList(this IList<FormElementBase> formElements, string uuid)
         {
             if (formElements != null && formElements.Any())
             {
@@ -409,7 +409,7 @@ namespace JalleTro.Engine.Wrapper
         /// Returns the first element in tree order whose Uuid is in the list, matched by exact
         /// case. Like the search above, it goes only into sections.
         /// </summary>
-        public static string GetElementFromUuidList(IList<FormElementBase> formElements, IList<string> questionUuids)
+        public static string GetElementFromUuidList(this IList<FormElementBase> formElements, IList<string> questionUuids)
         {
             if (formElements != null && formElements.Any())
             {
@@ -613,7 +613,7 @@ namespace JalleTro.Engine.Wrapper
         /// the caller below relies on that null.
         /// </summary>
         public static IList<FormElementBase> GetParentFormElementsByElementUuid(
-            IList<FormElementBase> childElements,
+            this IList<FormElementBase> childElements,
             string classifierUuid,
             int index)
         {

@@ -206,6 +206,18 @@ namespace JalleTro.Engine.Wrapper
 			return repeatingIndex == -999 ? result.FirstOrDefault() : result.SingleOrDefault();
 		}
 
+		public static IList<FormNavigationElementDrilldownModel> GetFormModelsDDFByUuid(
+			this CaseModel caseModel,
+			int lifeIndex,
+			string formUuid)
+		{
+			// Every instance of the drilldown form, whatever its index; an empty list when none.
+			return
+				caseModel.FormModels.Single(f => f.LifeIndex == lifeIndex).FormElementNavigation
+				.OfType<FormNavigationElementDrilldownModel>()
+				.Where(e => e.Uuid.EqualsInsensitive(formUuid)).ToList();
+		}
+
 		public static IList<FormNavigationElementDrilldownModel> GetFormModelDDFsByIndex(
 			this CaseModel caseModel,
 			int lifeIndex,
@@ -354,7 +366,8 @@ namespace JalleTro.Engine.Wrapper
 		public static NavigationElementModel GetNavigationModelByForm(
 			this CaseModel caseModel,
 			int lifeIndex,
-			FormNavigationElementModel formModel)
+			FormNavigationElementModel formModel,
+			bool allowMissing = false)
 		{
 			var dn = formModel as FormNavigationElementDrilldownModel;
 			if (dn != null)
@@ -364,8 +377,12 @@ namespace JalleTro.Engine.Wrapper
 				return caseModel.GetNavigationModelDDFByUuid(lifeIndex, dn.DrilldownIndex, dn.Uuid);
 			}
 
-			return
-				caseModel.NavigationModels.Single(n => n.LifeIndex == lifeIndex).NavigationModel.NavigationList.Single(f => f.Uuid.EqualsInsensitive(formModel.Uuid));
+			var navigationList = caseModel.NavigationModels.Single(n => n.LifeIndex == lifeIndex).NavigationModel.NavigationList;
+			// With allowMissing, a missing form model or navigation entry gives null instead of
+			// throwing.
+			return allowMissing
+				? navigationList.SingleOrDefault(f => formModel != null && f.Uuid.EqualsInsensitive(formModel.Uuid))
+				: navigationList.Single(f => f.Uuid.EqualsInsensitive(formModel.Uuid));
 		}
 	}
 }

@@ -8,9 +8,9 @@ namespace JalleTro.Engine.Wrapper
         /// <summary>
         /// An empty list counts as Complete, since All is true for no elements.
         /// </summary>
-        public static CaseStatusType GetStatusForCase(IList<LifeAnswerModel> lives)
+        public static CaseStatusType GetStatusForCase(IList<LifeStatusType> lifeStatuses)
         {
-            var lifeNavigationWithNoProgress = lives.All(l => l.LifeStatus == LifeStatusType.Complete);
+            var lifeNavigationWithNoProgress = lifeStatuses.All(l => l == LifeStatusType.Complete);
             return lifeNavigationWithNoProgress ? CaseStatusType.Complete : CaseStatusType.Incomplete;
         }
 
@@ -32,7 +32,7 @@ namespace JalleTro.Engine.Wrapper
 
         public static CaseStatusType GetStatusForCase(CaseModel caseModel)
         {
-            return GetStatusForCase(caseModel.NavigationModels.Select(a => new LifeAnswerModel { LifeIndex = a.LifeIndex, LifeStatus = GetStatusForLife(caseModel, a.LifeIndex) }).ToList());
+            return GetStatusForCase(caseModel.NavigationModels.Select(a => GetStatusForLife(caseModel, a.LifeIndex)).ToList());
         }
     }
 }

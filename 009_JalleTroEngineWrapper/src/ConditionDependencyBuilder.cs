@@ -72,6 +72,89 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
+        /// Lists each question and section of the form under every attribute its condition reads,
+        /// and each question under its own attribute in the relation map. Chains are not followed
+        /// here; the caller re-evaluates each changed element as a new trigger.
+        /// </summary>
+        public static void AddFormDependencies(FormDefinitionModel formDefinition, IDictionary<string, IList<FormElementDependencyModel>> dependencyMap,
+            IDictionary<string, string> relationMap)
+        {
+            AddSectionDependencies(formDefinition.Uuid, formDefinition.MainSection, dependencyMap, relationMap);
+        }
+
+        /// <summary>
+        /// Lists each element of the application form under the attributes its condition reads,
+        /// with the uuid of the form it shows. Elements without a form, such as drill-down places,
+        /// are left out.
+        /// </summary>
+        public static void AddFormConditionsToDependencyMap(IRulebaseSyncResult rulebaseSyncResult, string applicationFormUuid,
+            IDictionary<string, IList<FormElementDependencyModel>> formDependencyMap)
+        {
+            var form = ((SyncResult) rulebaseSyncResult).ApplicationForms.SingleOrDefault(a => a.Uuid.EqualsInsensitive(applicationFormUuid));
+            foreach (var element in form?.Elements.Where(e => e.FormDefinition != null) ?? Enumerable.Empty<ApplicationFormElementModel>())
+            {
+                AddDependencyForDefinition(element.FormDefinition.Uuid, element.Uuid, null, element.ConditionalObject, formDependencyMap);
+            }
+        }
+
+        private static void AddSectionDependencies(string formUuid, SectionDefinitionModel section, IDictionary<string, IList<FormElementDependencyModel>> dependencyMap,
+            IDictionary<string, string> relationMap)
+        {
+            foreach (var childDefinition in section.ChildDefinitions)
+            {
+                var questionDefinition = childDefinition as QuestionDefinitionModel;
+                if (questionDefinition != null)
+                {
+                    AddDependencyForDefinition(formUuid, questionDefinition.Uuid, questionDefinition, questionDefinition.ConditionalObject, dependencyMap);
+                    AddDependencyAttributeForQuestion(questionDefinition.Uuid, questionDefinition.AttributeDefinitionUuid, relationMap);
+                }
+
+                var sectionDefinition = childDefinition as SectionDefinitionModel;
+                if (sectionDefinition != null)
+                {
+                    AddDependencyForDefinition(formUuid, sectionDefinition.Uuid, sectionDefinition, sectionDefinition.ConditionalObject, dependencyMap);
+                    AddSectionDependencies(formUuid, sectionDefinition, dependencyMap, relationMap);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds one dependency under every attribute the condition rows mention; an equal entry is
+        /// not added twice. A null condition adds nothing.
+        /// </summary>
+        private static void AddDependencyForDefinition(string formUuid, string definitionUuid, ConditionFormElementModel definitionModel,
+            ConditionalObjectModel conditionModel, IDictionary<string, IList<FormElementDependencyModel>> dependencyMap)
+        {
+            if (conditionModel == null)
+            {
+                return;
+            }
+
+            foreach (var row in conditionModel.ConditionGroups.SelectMany(g => g.Conditions))
+            {
+                var dependency = new FormElementDependencyModel
+                {
+                    DefinitionUuid = definitionUuid,
+                    FormUuid = formUuid,
+                    AttributeUuid = row.AttributeDefinitionUuid,
+                    DefinitionModel = definitionModel
+                };
+
+                // The lists are plain List instances, because callers remove entries with RemoveAll.
+                if (!dependencyMap.TryGetValue(row.AttributeDefinitionUuid, out var dependencies))
+                {
+                    dependencies = new List<FormElementDependencyModel>();
+                    dependencyMap.Add(row.AttributeDefinitionUuid, dependencies);
+                }
+
+                if (!dependencies.Any(d => d.IsEqual(dependency)))
+                {
+                    dependencies.Add(dependency);
+                }
+            }
+        }
+
+        /// <summary>
         /// Extends each attribute's list with what its dependents in turn affect. If attribute A
         /// hides question Q, Q answers attribute B, and B hides section S, then A's list gains S.
         /// Entries added during the inner loop are visited again in the same loop, so chains of any
@@ -130,9 +213,9 @@ namespace JalleTro.Engine.Wrapper
         /// Collects what depends on every question inside a section, recursing into nested
         /// sections. A repeating section, and everything nested in it, contributes nothing.
         /// </summary>
-        private static IList<string> GetSectionDependencies(SectionDefinitionModel sectionDefinition, IDictionary<string, IList<string>> dependencyMap)
+        public static IList<T> GetSectionDependencies<T>(SectionDefinitionModel sectionDefinition, IDictionary<string, IList<T>> dependencyMap)
         {
-            var returnArray = new List<string>();
+            var returnArray = new List<T>();
 
             if (!sectionDefinition.Repeating)
             {

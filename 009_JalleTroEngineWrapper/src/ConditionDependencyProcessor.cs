@@ -220,14 +220,14 @@ namespace JalleTro.Engine.Wrapper
         // A hidden form loses its navigation entry for this life.
         if (!result)
         {
-          caseModel.RemoveNavigationForFormUuidAndIndex(lifeIndex, form.FormDefinition.Uuid);
+          caseModel.RemoveNavigationForFormUuidAndIndex(lifeIndex, form.FormDefinition.Uuid, null);
         }
 
         // A visible form with no navigation entry gets one, inserted at the position the
         // application form defines for it.
         if (result && navigationForId == null)
         {
-          navigationForId = CaseModelExtensions.CreateNavigationModelForBaseForm(form.FormDefinition.Uuid, rulebase, caseModel.Language, rulebase.GetDefaultLanguageCode(), translationService);
+          navigationForId = CaseModelExtensions.CreateNavigationModelForForm(form.FormDefinition.Uuid, rulebase, caseModel.Language, rulebase.GetDefaultLanguageCode(), translationService);
           var navigationModelIndex = DrillDownHelpers.GetPositionInApplicationFormNavigation(applicationForm, form, navigation);
           navigation.NavigationList.Insert(navigationModelIndex, navigationForId);
         }
@@ -549,7 +549,7 @@ namespace JalleTro.Engine.Wrapper
       // resolved through its drill-down instances.
       if (definition.Type == FormDefinitionType.Application)
       {
-        var formModel = caseModel.GetFormModelByUuidAndIndex(lifeIndex, dependencyModel.FormUuid);
+        var formModel = caseModel.GetFormModelByUuidAndIndex(lifeIndex, dependencyModel.FormUuid, null);
         // The answer and inline locators narrow the result only when the dependency lives in the
         // navigation form being processed.
         var isSameNav = string.Equals(dependencyModel.FormUuid, navigationUuid);

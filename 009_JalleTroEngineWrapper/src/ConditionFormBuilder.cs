@@ -108,12 +108,12 @@ namespace JalleTro.Engine.Wrapper
 			        // changes.
 			        if (!newValue && existingForm)
 			        {
-			            caseModel.RemoveFormAndNavigationByUuid(lifeIndex, form.FormDefinition.Uuid);
+			            caseModel.RemoveFormAndNavigationByUuid(lifeIndex, form.FormDefinition.Uuid, null);
 			        }
 			        else if (newValue && !existingForm)
 			        {
 			            var formDefinition = rulebase.GetFormDefinitionByUuid(form.FormDefinition.Uuid);
-			            var navigationElementModel = caseModel.CreateNavigationModelForForm(form.FormDefinition.Uuid, rulebase, caseModel.Language, rulebase.GetDefaultLanguageCode(), translationService);
+			            var navigationElementModel = CaseModelExtensions.CreateNavigationModelForForm(form.FormDefinition.Uuid, rulebase, caseModel.Language, rulebase.GetDefaultLanguageCode(), translationService);
                         // Inserts the new entry before the next base form in application-form
                         // order, keeping the navigation order aligned with the application form.
                         var indexInApplicationForm = GetPositionInApplicationFormNavigation(applicationForm, form, navigationModel);
@@ -163,7 +163,7 @@ namespace JalleTro.Engine.Wrapper
 
             // The context falls back in order: the answer's root entity, then the entity resolved
             // from the locators, then the answer's own locator.
-            var contextEntity = answer.RootEntity ?? CaseDataModelRootExtensions.GetRootDataEntity(answer.Locator, isInlineForm ? answer.InlineLocator : answer.NavigationLocator, caseModel, lifeIndex, rulebase, formDefinition) ?? answer.Locator;
+            var contextEntity = answer.RootEntity ?? CaseDataModelRootExtensions.GetRootDataEntity(answer.Locator, isInlineForm ? answer.InlineLocator : answer.NavigationLocator, caseModel, lifeIndex, rulebase, formDefinition) ?? (object)answer.Locator;
 			foreach (var dependableQuestionUuid in dependentQuestions)
 			{
 				var dependableQuestionModel = inlineFormDefinition.MainSection.GetDefinitionByUuid(dependableQuestionUuid) as ConditionFormElementModel;

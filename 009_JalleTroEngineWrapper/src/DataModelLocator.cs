@@ -31,6 +31,11 @@ namespace JalleTro.Engine.Wrapper
             this.contextEntity = entity as DataEntity;
         }
 
+        public void ResetCurrentContextEntity()
+        {
+            this.contextEntity = this.caseModel.DataModel;
+        }
+
         public void SetCurrentRulebaseAndCase(IRulebaseSyncResult rulebase, ICaseModel caseModel, int lifeIndex)
         {
             this.rulebase = rulebase as SyncResult;

@@ -930,7 +930,7 @@ namespace JalleTro.Engine.Wrapper
 
             // The switch runs before the indexes are assigned, so drill-down forms follow the
             // entity.
-            DrillDownRelinker.TryToSwitchIndexesForDDF(caseModel, lifeIndex, targetRepeatingIndex, sourceRepeatingIndex, classifierUuid);
+            DrillDownRelinker.TryToSwitchIndexesForDDF(caseModel, lifeIndex, targetRepeatingIndex, sourceRepeatingIndex, classifierUuid, null);
 
             formElement.RepeatingIndex = entityInstance.RepeatableIndex = sourceRepeatingIndex;
             return entityInstance;

@@ -26,7 +26,7 @@ namespace JalleTro.Engine.Wrapper
             // at the first inline section reached.
             var locatorParts = locator.Split('.');
 
-            var formElement = formDefinition.MainSection;
+            FormElementDefinitionModel formElement = formDefinition.MainSection;
 
             foreach (string locatorPart in locatorParts)
             {
@@ -175,6 +175,25 @@ namespace JalleTro.Engine.Wrapper
             {
                 result = string.IsNullOrEmpty(result) ? parentEntity.Name : $"{parentEntity.Name}.{result}";
                 parentEntity = dataModel.EntityDefinitions.SingleOrDefault(e => e.Uuid.EqualsInsensitive(parentEntity.ParentUuid));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Builds the locator for an entity from its name and the names of its parents, as in
+        /// "Case.Life". An unknown entity gives an empty locator.
+        /// </summary>
+        public static string BuildLocatorForEntity(this SyncResult rulebase, string entityUuid)
+        {
+            var result = "";
+            var dataModel = rulebase.GetRootDataModel();
+
+            var entity = dataModel.EntityDefinitions.SingleOrDefault(e => e.Uuid.EqualsInsensitive(entityUuid));
+            while (entity != null)
+            {
+                result = string.IsNullOrEmpty(result) ? entity.Name : $"{entity.Name}.{result}";
+                entity = dataModel.EntityDefinitions.SingleOrDefault(e => e.Uuid.EqualsInsensitive(entity.ParentUuid));
             }
 
             return result;

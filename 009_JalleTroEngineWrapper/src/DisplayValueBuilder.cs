@@ -446,9 +446,9 @@ namespace JalleTro.Engine.Wrapper
             if (attributeDefinition.AttributeType == AttributeType.Reference)
             {
                 var isInline = questionDefinition != null && questionDefinition.DataType == FormElementDataType.InlineClassifier;
-                // singleAnswerOnly is false, so every referenced value is shown.
+                // An inline answer shows only its phrase; otherwise every referenced value is shown.
                 return CaseAnswerNormalizer.GetNormalizedReferenceAnswer(answer, attributeDefinition, rulebase, language,
-                    defaultLanguage, isInline:isInline, singleAnswerOnly: false);
+                    defaultLanguage, isLastElementPhrase: isInline);
             }
             return answer;
         }

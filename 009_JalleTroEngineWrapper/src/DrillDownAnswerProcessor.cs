@@ -151,7 +151,7 @@ namespace JalleTro.Engine.Wrapper
             var answers = this.answersContext.Answers;
             this.formBuilder = formBuilder;
             this.conditionEvaluator.SetCurrentRulebaseAndCase(rulebase, caseModel, lifeIndex);
-            this.conditionEvaluator.SetContextEntity();
+            this.conditionEvaluator.SetContextEntity(null);
 
             var syncResult = (SyncResult)rulebase;
             bool drilldownRelatedChangesFound = false;
@@ -478,7 +478,7 @@ namespace JalleTro.Engine.Wrapper
                 else
                 {
                     var entity = parameters.caseModel.DataModel.GetLife(parameters.lifeIndex).GetEntityWithUuid(deactivatedEntity.DefinitionUuid, entityLocator) as DataEntityContainer;
-                    DrillDownRelinker.ProcessRepeatingInstanceDDFRemove(this.disclosureDepenedencyProcessor, this.conditionEvaluator, this.translationService, deactivatedEntity, entity, parameters.rulebase, parameters.caseModel, parameters.lifeIndex);
+                    DrillDownRelinker.ProcessRepeatingInstanceDDFRemove(this.disclosureDepenedencyProcessor, this.conditionEvaluator, this.translationService, deactivatedEntity, entity, parameters.rulebase, parameters.caseModel, parameters.lifeIndex, false);
                 }
 
                 // Deactivated entities may themselves feed DDLs, so those are re-evaluated

@@ -145,7 +145,7 @@ namespace JalleTro.Engine.Wrapper
                 movedDDF.DrilldownIndex = newIndex;
                 movedDDF.ActivationQuestionSource = duplicateEntity.GetTypeAttribute()?.GetQuestionSourceUuid();
                 
-                movedDDF.UpdateDrilldownFormTitle(duplicateEntity, disclosedTitle: movedDDF.DisclosedTitle);
+                movedDDF.UpdateDrilldownFormTitle(duplicateEntity, null, null, null, null, defaultTitle: movedDDF.DisclosedTitle);
             }
         }
 

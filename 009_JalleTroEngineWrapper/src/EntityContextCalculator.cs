@@ -124,7 +124,7 @@ namespace JalleTro.Engine.Wrapper
                 else if (!string.IsNullOrEmpty(inlineLocator))
                 {
                     var item = caseModel.GetFormModelElementForNavigationLocator(lifeIndex, inlineLocator) as FormNavigationElementDrilldownModel;
-                    targetEntityUuid = rulebase.GetEntityDefinitionForClassifier(item.ClassifierTypeUuid)?.Uuid ?? targetEntityUuid;
+                    targetEntityUuid = rulebase.GetEntityDefinitionForClassifier(item.ClassifierTypeUuid) ?? targetEntityUuid;
                 }
             }
 

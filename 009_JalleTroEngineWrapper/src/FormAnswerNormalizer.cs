@@ -17,7 +17,7 @@ namespace JalleTro.Engine.Wrapper
         /// so it points at the rulebase's real unrecognised reference, keeping the last part (the
         /// free text). Throws when the rulebase has no such reference.
         /// </summary>
-        public static void NormalizeUnrecognizedDictionary(IAnswerModel answerModel,
+        public static void NormalizeUnrecognizedDictionary(this IAnswerModel answerModel,
             AttributeDefinitionModel attributeDefinition, SyncResult rulebase)
         {
             if (attributeDefinition != null && 
@@ -55,7 +55,7 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         /// <param name="answerModel">Answer model with formatted answer</param>
         /// <param name="attributeDefinition">Attribute definition</param>
-        public static void NormalizeNumericInputLeadingZeros(IAnswerModel answerModel,
+        public static void NormalizeNumericInputLeadingZeros(this IAnswerModel answerModel,
             AttributeDefinitionModel attributeDefinition)
         {
             // Parsing and printing again drops leading zeros, e.g. "007" becomes "7". Input that

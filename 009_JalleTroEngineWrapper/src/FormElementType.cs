@@ -20,6 +20,9 @@ namespace JalleTro.Engine.Wrapper
         Container = 2,
 
         [EnumMember(Value = "FormInlineContainerModel")]
-        InlineContainer = 3
+        InlineContainer = 3,
+
+        [EnumMember(Value = "FormDataSelectorElementModel")]
+        DataSelector = 4
     }
 }

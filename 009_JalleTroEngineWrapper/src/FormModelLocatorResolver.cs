@@ -81,6 +81,50 @@ namespace JalleTro.Engine.Wrapper
             return targetElem;
         }
 
+        /// <summary>
+        /// An element counts as visible only when it is found and it and every element on its
+        /// locator path are visible.
+        /// </summary>
+        public static bool GetElementVisibilityForLocator(this FormNavigationElementModel formModel, string locator)
+        {
+            string[] locatorParts = locator.Split('.');
+
+            for (int i = 1; i <= locatorParts.Length; i++)
+            {
+                // An indexed part passes both a repeating container and its instance, so the
+                // container is looked up without the index as well.
+                string path = string.Join(".", locatorParts.Take(i));
+                string containerPath = string.Join(".", locatorParts.Take(i - 1).Append(LocatorUtils.GetElementBeforeRepeater(locatorParts[i - 1])));
+                if (GetElementForLocator(formModel, path)?.IsVisible != true
+                    || GetElementForLocator(formModel, containerPath)?.IsVisible != true)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// True when the locator passes a repeating container without naming an instance, so that
+        /// it points into the container's template rather than at an instance.
+        /// </summary>
+        public static bool IsLocatorForTemplate(this FormNavigationElementModel formModel, string locator)
+        {
+            string[] locatorParts = locator.Split('.');
+
+            for (int i = 1; i < locatorParts.Length; i++)
+            {
+                if (!locatorParts[i - 1].Contains("[")
+                    && GetElementForLocator(formModel, string.Join(".", locatorParts.Take(i))) is FormElementRepeatingContainer)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
         public static string BuildLocatorForDDFForm(FormNavigationElementModel mainForm, FormNavigationElementDrilldownModel destinationForm)
         {
             // A null result means there is no drill-down locator: either there is no destination,

@@ -18,7 +18,21 @@ namespace JalleTro.Engine.Wrapper
 
         public IList<FormElementBase> FormElements { get; set; }
 
+        /// <summary>
+        /// False for a hidden page; drilldown pages with false here are removed by ClearDDFs.
+        /// </summary>
+        public bool IsVisible { get; set; }
+
         public virtual NavigationElementModelType Type => NavigationElementModelType.Base;
+
+        /// <summary>
+        /// The locator that finds this page again: the uuid, followed by the index for a
+        /// drilldown page, as in "uuid[2]".
+        /// </summary>
+        public string BuildNavigationLocator()
+        {
+            return this is FormNavigationElementDrilldownModel drilldown ? $"{Uuid}[{drilldown.DrilldownIndex}]" : Uuid;
+        }
     }
 
     /// <summary>
@@ -34,11 +48,6 @@ namespace JalleTro.Engine.Wrapper
         public string DisclosedTitle { get; set; }
 
         public string ActivationQuestionSource { get; set; }
-
-        /// <summary>
-        /// Pages with false here are removed by ClearDDFs.
-        /// </summary>
-        public bool IsVisible { get; set; }
 
         public override NavigationElementModelType Type
         {

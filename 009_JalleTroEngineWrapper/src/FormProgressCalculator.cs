@@ -39,6 +39,14 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
+        /// Stores the form's current progress on its navigation entry.
+        /// </summary>
+        public static void UpdateNavigationProgressForFormModel(FormNavigationElementModel formModel, CaseModel caseModel, int lifeIndex, SyncResult rulebase)
+        {
+            caseModel.GetNavigationModelByForm(lifeIndex, formModel).Progress = CalculateProgress(formModel, rulebase, caseModel, lifeIndex);
+        }
+
+        /// <summary>
         /// Walks the element tree and adds to the shared counters; a section's error flag is passed
         /// down so that its questions do not count as answered.
         /// </summary>

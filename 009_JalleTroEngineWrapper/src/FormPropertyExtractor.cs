@@ -12,7 +12,7 @@ namespace JalleTro.Engine.Wrapper
         private const string MOB_ICON_PROPERTY = "mob-icon-";
         private const string PROPERTY_UNKNOWN = "Unknown";
 
-        public static string GetFullnameForLife(DataEntity life)
+        public static string GetFullnameForLife(this DataEntity life)
         {
             var fullName = PROPERTY_UNKNOWN;
             // Throws if more than one attribute is named displayName, ignoring case. If none
@@ -60,7 +60,7 @@ namespace JalleTro.Engine.Wrapper
         /// Returns the part after a "mob-icon-" View value, so "mob-icon-star" gives "star". The
         /// prefix match ignores case. Returns null when no such value exists.
         /// </summary>
-        public static string GetIconNameFromDefinition(FormElementDefinitionModel elementDefinition)
+        public static string GetIconNameFromDefinition(this FormElementDefinitionModel elementDefinition)
         {
             if (elementDefinition != null && elementDefinition.Properties != null && elementDefinition.Properties.Any())
             {
@@ -82,7 +82,7 @@ namespace JalleTro.Engine.Wrapper
         /// Resolution order is the question's own precision, then the rule-set DoublePrecision
         /// default, then defaultValue. Any fraction is dropped by the cast to int.
         /// </summary>
-        public static int? GetPrecisionWithDefaultForQuestion(QuestionDefinitionModel questionDefinition, SyncResult rulebase, IDataModelLocator dataLocator, int? defaultValue = null)
+        public static int? GetPrecisionWithDefaultForQuestion(this QuestionDefinitionModel questionDefinition, SyncResult rulebase, IDataModelLocator dataLocator, int? defaultValue = null)
         {
             var precision = GetPropertyValue<int>(FormElementPropertyName.Precision, questionDefinition.Properties, dataLocator)?.GetDecimal();
             if (!precision.HasValue)
@@ -94,7 +94,7 @@ namespace JalleTro.Engine.Wrapper
             return (int) precision.Value;
         }
 
-        public static int? GetMaxLengthWithDefaultForQuestion(QuestionDefinitionModel questionDefinition, SyncResult rulebase, IDataModelLocator dataLocator, int? defaultValue = null)
+        public static int? GetMaxLengthWithDefaultForQuestion(this QuestionDefinitionModel questionDefinition, SyncResult rulebase, IDataModelLocator dataLocator, int? defaultValue = null)
         {
             // An explicit MaxLength on the question always wins over every default.
             var maxLength = GetPropertyValue<int>(FormElementPropertyName.MaxLength, questionDefinition.Properties, dataLocator)?.GetDecimal();
@@ -707,6 +707,16 @@ namespace JalleTro.Engine.Wrapper
 
             // Types other than int, long, float and DateTime yield null.
             return null;
+        }
+
+        /// <summary>
+        /// A relative property takes the value of the attribute it names, read through the data
+        /// locator in its current context; the first value found is used.
+        /// </summary>
+        private static object GetRelativeValue<T>(IFormElementPropertyModel property, IDataModelLocator dataLocator)
+        {
+            var attributeUuid = ((IFormElementRelativePropertyModel)property).AttributeDefinitionUuid;
+            return NormalizeAttributeValue<T>(dataLocator.ReadAttributesByUuid(attributeUuid).FirstOrDefault()?.Value);
         }
 
         private static object NormalizeAttributeValue<T>(object attributeValue)

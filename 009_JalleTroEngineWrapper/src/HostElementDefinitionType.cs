@@ -18,6 +18,9 @@ namespace JalleTro.Engine.Wrapper
         Question,
 
         [EnumMember(Value = "FormDefinition")]
-        Form
+        Form,
+
+        [EnumMember(Value = "DataSelectorDefinition")]
+        DataSelector
     }
 }

@@ -17,6 +17,22 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
+        /// Throws InvalidCastException when the element is not a section.
+        /// </summary>
+        public static HostSectionDefinition AsSectionDefinition(this HostBaseElementDefinition element)
+        {
+            return (HostSectionDefinition)element;
+        }
+
+        /// <summary>
+        /// Throws InvalidCastException when the element is not a question.
+        /// </summary>
+        public static HostQuestionDefinition AsQuestionDefinition(this HostBaseElementDefinition element)
+        {
+            return (HostQuestionDefinition)element;
+        }
+
+        /// <summary>
         /// Depth-first search with uuid matching that ignores case; a parent that matches is
         /// returned before its children are searched, and the first match wins.
         /// </summary>

@@ -57,6 +57,30 @@ namespace JalleTro.Engine.Wrapper
         IconButtonsMultiple,
 
         [EnumMember(Value = "Dictionary")]
-        Dictionary
+        Dictionary,
+
+        [EnumMember(Value = "Select")]
+        Select,
+
+        [EnumMember(Value = "SelectMultiple")]
+        SelectMultiple,
+
+        [EnumMember(Value = "Radio")]
+        Radio,
+
+        [EnumMember(Value = "Checkbox")]
+        Checkbox,
+
+        [EnumMember(Value = "Toggle")]
+        Toggle,
+
+        [EnumMember(Value = "TriState")]
+        TriState,
+
+        [EnumMember(Value = "Typeahead")]
+        Typeahead,
+
+        [EnumMember(Value = "Autocomplete")]
+        Autocomplete
     }
 }

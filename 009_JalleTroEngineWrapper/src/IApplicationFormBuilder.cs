@@ -49,5 +49,26 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="rulebaseSyncResult">The rulebase sync result.</param>
         void UpdateFormTitle([NotNull]FormNavigationElementDrilldownModel activatedDDF, [NotNull]CaseModel caseModel,
             int lifeIndex, [NotNull]IRulebaseSyncResult rulebaseSyncResult);
+
+        /// <summary>
+        /// Gets the reference data of the question or data selector at the locator.
+        /// </summary>
+        /// <param name="questionLocator">The question locator.</param>
+        /// <param name="navigationUuid">The navigation uuid.</param>
+        /// <param name="caseModel">The case model.</param>
+        /// <param name="lifeIndex">Index of the life.</param>
+        /// <param name="rulebaseSyncResult">The rulebase sync result.</param>
+        /// <returns></returns>
+        HostReferenceDataModel GetReferenceDataForLocator([NotNull]string questionLocator, string navigationUuid,
+            [NotNull]CaseModel caseModel, int lifeIndex, [NotNull]IRulebaseSyncResult rulebaseSyncResult);
+
+        /// <summary>
+        /// Gets the entity behind an option of a data selector, as last listed for that selector by
+        /// GetReferenceDataForLocator; null for an option not listed there.
+        /// </summary>
+        /// <param name="answer">The chosen option.</param>
+        /// <param name="reuseDefinition">The data selector definition.</param>
+        /// <returns></returns>
+        ReferenceDataBuilder.ReuseEntityHolder GetEntityHolderForReuse(string answer, [NotNull]ReusableDataSelectorModel reuseDefinition);
     }
 }

@@ -8,7 +8,7 @@ namespace JalleTro.Engine.Wrapper
         Interface.IRulebaseSyncResult CurrentRulebase { get; }
         CaseModel CurrentCaseModel { get; }        
         CaseModel GetCase(string caseUuid);
-        Interface.IRulebaseSyncResult GetRulebase(string version);
+        Interface.IRulebaseSyncResult GetRulebase(string version, string uuid);
         void SetCachedCase(CaseModel caseModel);
         void SetCachedRulebase(Interface.IRulebaseSyncResult rulebase);
     }

@@ -10,7 +10,7 @@ namespace JalleTro.Engine.Wrapper
     public interface IRulebasePersistedService
     {
         IRulebaseSyncResult GetLatestRulebaseSync();
-        IRulebaseSyncResult GetRulebaseSyncByVersion(string version);
+        IRulebaseSyncResult GetRulebaseSyncByVersion(string version, string uuid);
         /// <summary>
         /// Saves the raw JSON and returns the resulting sync result.
         /// </summary>

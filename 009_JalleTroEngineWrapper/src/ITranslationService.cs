@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using JalleTro.Engine;
 using JalleTro.Engine.Interface;
 namespace JalleTro.Engine.Wrapper
@@ -16,5 +17,16 @@ namespace JalleTro.Engine.Wrapper
             string defaultLanguage = null);
 
         void SetCurrentRulebaseAndCase(Interface.IRulebaseSyncResult syncResult, CaseModel caseModel, int lifeIndex);
+
+        /// <summary>
+        /// Dynamic texts are then resolved against this entity.
+        /// </summary>
+        void SetContext(DataEntity contextEntity);
+
+        /// <summary>
+        /// The dynamic text in every language of the rulebase.
+        /// </summary>
+        IList<TranslatedText> GetDynamicTranslationsMultilang(TextResourceModel textResource,
+            Interface.IRulebaseSyncResult syncResult, string defaultLanguage);
     }
 }

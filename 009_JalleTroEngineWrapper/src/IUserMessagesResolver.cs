@@ -19,6 +19,7 @@ namespace JalleTro.Engine.Wrapper
         string GetErrorMessageForIncorrectDictionaryReference();
         string GetErrorMessageForIncorrectReference();
         string GetErrorMessageForSingleReference();
+        string GetErrorMessageForSingleUse();
         string GetErrorMessageForIntType();
         string GetErrorMessageForLength();
         string GetErrorMessageForPartialDateType();

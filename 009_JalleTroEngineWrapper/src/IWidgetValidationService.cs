@@ -26,5 +26,10 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         void InvalidateValidators();
         bool IsInitialized();
+        /// <summary>
+        /// The attribute of a question registered since the last invalidation; null for any other
+        /// question.
+        /// </summary>
+        string GetAttributeDefinitionForQuestionUuid(string questionUuid);
     }
 }

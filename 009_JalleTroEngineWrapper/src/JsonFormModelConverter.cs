@@ -21,6 +21,11 @@ namespace JalleTro.Engine.Wrapper
             
         }
 
+        protected override string GetTypeName(JObject json)
+        {
+            return json.ValueIgnoreCase<string>("type");
+        }
+
         /// <summary>
         /// Returns null when the JSON has no type, so the base converter decides.
         /// </summary>

@@ -16,6 +16,11 @@ namespace JalleTro.Engine.Wrapper
         {
         }
 
+        protected override string GetTypeName(JObject json)
+        {
+            return json.ValueIgnoreCase<string>("type");
+        }
+
         protected override Type TryToGetTypeFromRegisteredOnes(JObject json)
         {
             var type = json.ValueIgnoreCase<string>("type");

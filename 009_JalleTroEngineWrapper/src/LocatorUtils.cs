@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,9 +9,29 @@ namespace JalleTro.Engine.Wrapper
     /// </summary>
     public static class LocatorUtils
     {
-        public static string GetLastElement(string locator)
+        public static string GetLastElement(this string locator)
         {
             return locator?.Split('.').Last();
+        }
+
+        public static string GetLastElementParent(string locator)
+        {
+            // "a.b[2].c" gives "a.b[2]"; a locator of a single element has an empty parent.
+            var lastDotIndex = locator.LastIndexOf('.');
+            return lastDotIndex < 0 ? "" : locator.Substring(0, lastDotIndex);
+        }
+
+        public static string GetLocatorWithInline(string locator, string inlineLocator)
+        {
+            if (string.IsNullOrEmpty(inlineLocator))
+            {
+                return locator;
+            }
+
+            // Inside an inline form the locator is taken relative to that form: "s.i.f[0].q" with
+            // the inline locator "f[0]" gives "q".
+            var inlineIndex = locator.IndexOf(inlineLocator, StringComparison.OrdinalIgnoreCase) + inlineLocator.Length + 1;
+            return locator.Substring(inlineIndex);
         }
 
         public static string GetElementBeforeRepeater(string locator)
@@ -19,7 +40,7 @@ namespace JalleTro.Engine.Wrapper
             return locator?.Split('[', ']').FirstOrDefault();
         }
 
-        public static string GetLastUuid(string locator)
+        public static string GetLastUuid(this string locator)
         {
             return GetElementBeforeRepeater(locator?.Split('.').Last());
         }
@@ -29,7 +50,7 @@ namespace JalleTro.Engine.Wrapper
             return GetElementBeforeRepeater(locator?.Split('.').First());
         }
 
-        public static bool IsWithRepeater(string locator)
+        public static bool IsWithRepeater(this string locator)
         {
             // Splitting "a[2]" gives "a", "2", "" (three parts), so more than two parts means at
             // least one bracket pair.
@@ -47,7 +68,7 @@ namespace JalleTro.Engine.Wrapper
             return locator.Split('[', ']').Count() / 2;
         }
 
-        public static int? TryToGetRepeatingIndex(string locatorToParse)
+        public static int? TryToGetRepeatingIndex(this string locatorToParse)
         {
             if (IsWithRepeater(locatorToParse))
             {

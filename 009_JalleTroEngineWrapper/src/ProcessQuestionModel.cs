@@ -52,6 +52,16 @@ namespace JalleTro.Engine.Wrapper
         [JsonIgnore]
         public string EntityDefinitionUuid { get; set; }
 
+        [JsonIgnore]
+        public string AttributeDefinitionUuid { get; set; }
+
+        /// <summary>
+        /// Marks an answer given to a data reuse selector, or one left out of reuse because it is
+        /// hidden; condition processing skips such answers.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsForReuseSelector { get; set; }
+
         /// <summary>
         /// Worked out from Locator on every read, so it follows any change to Locator.
         /// </summary>
@@ -79,6 +89,11 @@ namespace JalleTro.Engine.Wrapper
         public bool IsForSectionAdd()
         {
             return string.Equals(Answer, "ADD");
+        }
+
+        public void AddVisibilityChangeModel(ProcessQuestionModelVisibility visibilityModel)
+        {
+            VisibilityChanges.Add(visibilityModel);
         }
 
         /// <summary>

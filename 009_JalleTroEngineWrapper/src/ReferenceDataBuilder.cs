@@ -169,7 +169,7 @@ namespace JalleTro.Engine.Wrapper
             var relevantAttributes = mappingList.SelectMany(m => m.AttributeDefinitions.Select(d => d.AttributeDefinitionUuid)).Distinct().ToList();
             foreach (var attr in relevantAttributes)
             {
-                var attrLocator = DefinitionModelLocatorResolver.BuildEntityLocatorForAttribute(rulebase, attr);
+                var attrLocator = DefinitionModelLocatorResolver.BuildLocatorForAttribute(rulebase, attr);
                 var entities = dataLocator.FindEntitiesByLocator(attrLocator, _ => true).OfType<DataEntity>();
                 if (entities != null && entities.Any())
                 {
@@ -306,7 +306,7 @@ namespace JalleTro.Engine.Wrapper
             var relevantAttributes = mappingList.SelectMany(m => m.AttributeDefinitions.Select(d => d.AttributeDefinitionUuid)).Distinct().ToList();
             foreach (var attr in relevantAttributes)
             {
-                var attrLocator = DefinitionModelLocatorResolver.BuildEntityLocatorForAttribute(rulebase, attr);
+                var attrLocator = DefinitionModelLocatorResolver.BuildLocatorForAttribute(rulebase, attr);
                 var entities = dataLocator.FindEntitiesByLocator(attrLocator, _ => true).OfType<DataEntity>();
                 if (entities != null && entities.Any())
                 {

@@ -21,7 +21,7 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         /// <param name="syncResult">Sync result wrapper containing versions for incompatibility check</param>
         /// <returns><c>false</c> if the rulebase is incompatible</returns>
-        public static bool IsRulebaseCompatible(Interface.IRulebaseSyncResult syncResult)
+        public static bool IsRulebaseCompatible(this Interface.IRulebaseSyncResult syncResult)
         {
             // The cast throws InvalidCastException for any other implementation of the interface,
             // so only SyncResult instances may be passed here.
@@ -75,7 +75,7 @@ namespace JalleTro.Engine.Wrapper
         /// <returns>
         ///   <c>true</c> if the specified question is filling in the Type attribute; otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsQuestionFillingInTypeAttribute(SyncResult rulebase, string navigationUuid, string questionUuid)
+        public static bool IsQuestionFillingInTypeAttribute(this SyncResult rulebase, string navigationUuid, string questionUuid)
         {
             QuestionDefinitionModel question = rulebase.GetFormDefinitionByUuid(navigationUuid).MainSection.GetDefinitionByUuid(questionUuid)as QuestionDefinitionModel;
             // Throws if the element is missing, is not a question, or its attribute is not found,
@@ -595,7 +595,7 @@ namespace JalleTro.Engine.Wrapper
         /// <param name="filterSubset">Contains a list of Uuids that the globalId for a reference data should be taken.</param>
         /// <returns>The list of reference data definitions.</returns>
         public static IList<HostReferenceDataDefinition> GetPhraseListForAttribute(
-            this DictionaryModel dictionaryModel, SyncResult rulebase, string languageCode, string defaultLanguage, IList<ReferenceDataSubsetModel> filterSubset)
+            this DictionaryModel dictionaryModel, SyncResult rulebase, string languageCode, string defaultLanguage, IList<string> filterSubset)
         {
             List<HostReferenceDataDefinition> references = new List<HostReferenceDataDefinition>();
             var languageUuid = GetLanguageUuidForCode(rulebase, languageCode);
@@ -613,7 +613,7 @@ namespace JalleTro.Engine.Wrapper
             {
                 foreach (var phrase in phraseCollection.Phrases)
                 {
-                    if (ShouldSkipReferenceDataForFilter(phrase.ClassifierUuid, filterSubset)) continue;
+                    if (filterSubset != null && !filterSubset.Any(u => u.EqualsInsensitive(phrase.ClassifierUuid))) continue;
                     HostReferenceDataDefinition referenceDefinition = new HostReferenceDataDefinition
                     {
                         Uuid = phrase.ClassifierUuid,
@@ -697,7 +697,7 @@ namespace JalleTro.Engine.Wrapper
         /// section has been entered the flag stays set for later siblings too, and a miss still
         /// returns a non-null value, so the caller cannot tell "not found" from "found".
         /// </summary>
-        private static bool? IsDefinitonInsideRepeater(this SectionDefinitionModel section, string uuid, bool isRepeaterFound = false)
+        public static bool? IsDefinitonInsideRepeater(this SectionDefinitionModel section, string uuid, bool isRepeaterFound = false)
         {
             foreach (FormElementDefinitionModel definition in section.ChildDefinitions)
             {

@@ -1,3 +1,4 @@
+using Common.Core;
 using System.Collections.Generic;
 using System.Linq;
 using JalleTro.Engine;
@@ -18,6 +19,11 @@ namespace JalleTro.Engine.Wrapper
         public void SetCurrentRulebaseAndCase(IRulebaseSyncResult syncResult, CaseModel caseModel, int lifeIndex)
         {
             locator.SetCurrentRulebaseAndCase(syncResult, caseModel, lifeIndex);
+        }
+
+        public void SetContext(DataEntity contextEntity)
+        {
+            locator.SetCurrentContextEntity(contextEntity);
         }
 
         public static string GetTranslation(TextResourceModel textResource, string languageCode, string defaultLanguage = null)
@@ -48,6 +54,16 @@ namespace JalleTro.Engine.Wrapper
                     text, (SyncResult)syncResult, languageCode, defaultLanguage);
             }
             return text;
+        }
+
+        public IList<TranslatedText> GetDynamicTranslationsMultilang(TextResourceModel textResource, IRulebaseSyncResult syncResult, string defaultLanguage)
+        {
+            // The cast to SyncResult fails for any other IRulebaseSyncResult implementation.
+            return ((SyncResult)syncResult).Languages.Select(l => new TranslatedText
+            {
+                Lang = l.Code,
+                Text = GetDynamicTranslation(textResource, syncResult, l.Code, defaultLanguage)
+            }).ToList();
         }
 
         private string GetTranslationWithDependencies(IList<string> attributeDependencies, string text,

@@ -109,6 +109,11 @@ namespace JalleTro.Engine.Wrapper
             return GetErrorTextForCode("4037", "Multiple values are not allowed in this question.");
         }
 
+        public string GetErrorMessageForSingleUse()
+        {
+            return GetErrorTextForCode(RulebaseErrorConstants.ERROR_CODE_SINGLE_USE, "This value has already been used and can be selected only once.");
+        }
+
         public string GetErrorMessageForCalculatableAttribute()
         {
             return GetErrorTextForCode("4036", "This value cannot be submitted from this Form. It is calculated automatically based on other disclosures.");

@@ -54,6 +54,11 @@ namespace JalleTro.Engine.Wrapper
             return this.isInitialized;
         }
 
+        public string GetAttributeDefinitionForQuestionUuid(string questionUuid)
+        {
+            return this.questionAttributeMap.TryGetValue(questionUuid, out var attributeUuid) ? attributeUuid : null;
+        }
+
         /// <summary>
         /// Returns true when the question has widget validators or belongs to a repeating section
         /// that checks duplicates. A question seen before returns true at once, but only if it had
@@ -85,7 +90,7 @@ namespace JalleTro.Engine.Wrapper
             }
 
             // Check if the question belongs to a section with a validator
-            EntityDefinitionModel entityDefinition = rulebase.GetEntityDefinitionByAttributeUuid(rulebase.GetRootDataModel(), questionDefinition.AttributeDefinitionUuid);
+            EntityDefinitionModel entityDefinition = rulebase.GetRootDataModel().GetEntityDefinitionByAttributeUuid(questionDefinition.AttributeDefinitionUuid);
 
             // If it's a classifier, use the parent
             if (entityDefinition != null && entityDefinition.Dictionary && !entityDefinition.Repeating && !string.IsNullOrEmpty(entityDefinition.ParentClassifierTypeUuid))

@@ -13,7 +13,8 @@ namespace JalleTro.Exceptions
         M02,
         M03,
         M04,
-        M05
+        M05,
+        M06
     }
 
     /// <summary>

@@ -269,7 +269,7 @@ namespace JalleTro.Core
             // Single throws unless exactly one navigation model exists for this life index.
             var navigationModel = caseModel.NavigationModels.Single(n => n.LifeIndex == lifeIndex);
 
-            return NavigationFormNormalizer.AddHeaderFooterToDDFNavigationModels(navigationModel.NavigationModel, rulebaseModel,
+            return NavigationFormNormalizer.EnhanceHostNavigationModels(navigationModel.NavigationModel, rulebaseModel,
                 caseModel.Language, this.serializer, true);
         }
 

@@ -1,6 +1,6 @@
 using Common.Core.Logging;
 using Common.Core.Repositories;
-using JalleTro.Core.CommunicationProtocol;
+using static JalleTro.Core.CommunicationProtocol;
 using JalleTro.Domain;
 using JalleTro.Engine;
 using JalleTro.Engine.Wrapper;

@@ -18,7 +18,7 @@ namespace JalleTro.Engine.Wrapper.Extensions
         /// Every language gets the same text, so the result has one entry per item in languages,
         /// duplicates included.
         /// </summary>
-        public static IList<TranslatedText> GenerateTranslationsWithValue(string value,
+        public static IList<TranslatedText> GenerateTranslationsWithValue(this string value,
             IEnumerable<string> languages)
         {
             return languages.Select(l => new TranslatedText

@@ -17,5 +17,9 @@ namespace JalleTro.Domain
         public string ScreenRotation{get; set;}
         public int SessionId {get; set;}
         public string CaseId { get; set; }
+        public string RulebaseUuid { get; set; }
+        public string ApiMethod { get; set; }
+        public string MethodArguments { get; set; }
+        public string CaseModel { get; set; }
     }
 }

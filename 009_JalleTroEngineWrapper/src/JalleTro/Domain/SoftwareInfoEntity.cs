@@ -13,6 +13,7 @@ namespace JalleTro.Domain
         public string RulebaseName { get; set; }
         public string RulebaseVersion { get; set; }
         public string RulebaseUuid { get; set; }
+        public string RulebaseHash { get; set; }
         public string ApiVersion { get; set; }
         public string UiVersion { get; set; }
         public string OsVersion { get; set; }

@@ -28,7 +28,7 @@ namespace JalleTro.Api.Android
             caller = new ModuleCaller(methods, Forms.Android.Module.Instance());
         }
         
-        [Export("call")]
+        [Java.Interop.Export("call")]
         public string Call(string name, string json)
         {
             var info = CallInfo.Parse(json);

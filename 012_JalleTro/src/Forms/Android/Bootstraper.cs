@@ -45,6 +45,8 @@ namespace JalleTro.Forms.Android
 			// database can only be opened with that key.
 			container.Register<IDbConnectionInfoProvider>(dataAccessProvider);
 
+            // Sets the encrypting SQLite provider before the first connection is opened.
+            new LinkerPleasePleaseInclude();
             var dataAccess = new SQLiteDataAccessAndroid(dataAccessProvider);
             // The factory returns one shared instance, so every resolve uses the same data access
             // object.

@@ -64,7 +64,7 @@ namespace JalleTro.Forms.Android
         /// Tries the file system first, then packaged assets, then a URI through the content
         /// resolver; every branch caps the rulebase at 104857600 bytes (100 MiB).
         /// </summary>
-        protected override (string Hash, TextReader Reader) GetTextReaderForPath(string path)
+        protected override (string orientation, TextReader reader) GetTextReaderForPath(string path)
         {
             var validPath = GetValidatedPath(path);
             if (!string.IsNullOrEmpty(validPath))
@@ -156,7 +156,7 @@ namespace JalleTro.Forms.Android
             if (isSupported)
             {
                 var env = Factory.CreateEnvironment();
-                // False asks the detector for a single detection level.
+                // False: not simulator-friendly, so an emulator is checked like a device.
                 bool bothLevels = false;
                 return Factory.CreateJailbreakDetector(env, bothLevels)
                     .IsJailbroken;
