@@ -78,7 +78,7 @@ namespace JalleTro.Engine.Wrapper
         // choose the matching drilldown; other form types match on uuid alone.
         var correspondingFormModel = formModel.FormElementNavigation.Single(f =>
                                         f.Uuid.Equals(navigationElement.Uuid) &&
-                                        (f.Type != FormNavigationElementType.Drilldown
+                                        (f.Type != NavigationElementModelType.Drilldown
                                           ? true
                                           : ((FormNavigationElementDrilldownModel) f).DrilldownIndex == navigationElement.Index)
                                          );

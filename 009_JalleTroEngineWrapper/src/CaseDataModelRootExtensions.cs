@@ -27,6 +27,15 @@ namespace JalleTro.Engine.Wrapper
                 GetRootElementForAnswerCommon(locator, life, caseModel, lifeIndex, rulebase, formDefinition, addToQueueAction, shouldRecreateIfMissing);
         }
 
+        /// <summary>
+        /// A drill-down form's root is its own entity; any other form is rooted at the life.
+        /// </summary>
+        public static DataEntity GetRootEntityForFormModel(this FormNavigationElementModel formModel, DataEntity life, SyncResult rulebase)
+        {
+            return TryGetRootElementForAnswerInDDF(formModel.BuildNavigationLocator(), life, rulebase,
+                rulebase.GetFormDefinitionByUuid(formModel.Uuid)) ?? life;
+        }
+
         public static DataEntity GetEntityForAttribute(EntityDefinitionModel entityDefinition, AttributeDefinitionModel attributeDefinition, CaseModel caseModel,
             DataEntity rootEntity, int lifeIndex, SyncResult rulebase, FormDefinitionModel formDefinition, string answerUuid, Action<DataEntity> addToQueueAction)
         {

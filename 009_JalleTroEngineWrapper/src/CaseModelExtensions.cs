@@ -99,6 +99,21 @@ namespace JalleTro.Engine.Wrapper
 			ddfForm.DisclosedTitle = title;
 		}
 
+		/// <summary>
+		/// 	The title UpdateDrilldownFormTitle would give the drilldown form in the given language,
+		/// 	leaving the form's own title unchanged
+		/// </summary>
+		public static string GetDrillDownTitle(this CaseModel caseModel, FormNavigationElementDrilldownModel ddfForm,
+			DataEntity entity, FormDefinitionModel formDefinition, SyncResult rulebase, string language,
+			string defaultLanguage, ITranslationService translationService, IConditionEvaluator conditionEvaluator = null)
+		{
+			var disclosedTitle = ddfForm.DisclosedTitle;
+			ddfForm.UpdateDrilldownFormTitle(entity, formDefinition, rulebase, language, defaultLanguage, translationService);
+			var title = ddfForm.DisclosedTitle;
+			ddfForm.DisclosedTitle = disclosedTitle;
+			return title;
+		}
+
 		public static bool RemoveNavigationForFormUuidAndIndex(this CaseModel caseModel, int lifeIndex, string formUuid, int? formIndex)
 		{
 			var life = caseModel.NavigationModels.Single(n => n.LifeIndex == lifeIndex);

@@ -57,7 +57,7 @@ namespace JalleTro.Engine.Wrapper
                 // fan out to many entities. For example, two policies with three persons each give
                 // six entities at the next step.
                 contextEntities = childEntities.Any()
-                    ? childEntities.SelectMany(arg => arg.Type == DataEntityBaseType.Container
+                    ? childEntities.SelectMany(arg => arg.Type == DataEntityType.Container
                         ? (IList<DataEntity>)((DataEntityContainer)arg).RepeatingInstances
                         : new List<DataEntity> { (DataEntity)arg }).ToList()
                     : childEntities.OfType<DataEntity>().ToList();

@@ -114,7 +114,7 @@ namespace JalleTro.Engine.Wrapper
                 // A plain case form matches on Uuid alone, while a drill-down also has to match
                 // the navigation index so each instance gets its own model.
                 var formModel = lifeCaseModel.FormElementNavigation.Single(f =>
-                    (f.Uuid.Equals(navigation.Uuid) && (f.Type == FormNavigationElementType.FormCase ||
+                    (f.Uuid.Equals(navigation.Uuid) && (f.Type == NavigationElementModelType.Base ||
                                                         ((FormNavigationElementDrilldownModel) f).DrilldownIndex ==
                                                         navigation.Index)));
                 var rootDataEntity = formModel.GetRootEntityForFormModel(caseModel.DataModel.GetLife(lifeIndex),

@@ -41,7 +41,7 @@ namespace JalleTro.Engine.Wrapper
                     {
                         bool equals = arg.Uuid.EqualsInsensitive(answer.NavigationUuid);
 
-                        if (arg.Type != FormNavigationElementType.Drilldown)
+                        if (arg.Type != NavigationElementModelType.Drilldown)
                         {
                             return equals;
                         }

@@ -85,7 +85,8 @@ namespace JalleTro.Engine.Wrapper
                                  questionDefinition.DataType == FormElementDataType.SelectMultipleDelete;
             var isPicklist = !attributeDefinition.IsForSingleUse();
 
-            return reference.GetReferenceListForUuid(caseModel.Language, defaultLanguage, uuidList, usePhraseTitle, isPicklist);
+            return reference.GetReferenceListForUuid(caseModel.Language, defaultLanguage,
+                uuidList == null ? null : new List<ReferenceDataSubsetModel> { new ReferenceDataSubsetModel { Uuids = uuidList } }, false);
         }
 
         private static IList<string> GetReferenceUuidsForSingleUse(string questionLocator, string navigationUuid, CaseModel caseModel,

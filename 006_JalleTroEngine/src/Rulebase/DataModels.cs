@@ -62,6 +62,9 @@ namespace JalleTro.Engine
         /// </summary>
         public IList<IAttributeRangeModel> Ranges { get; set; }
 
+        /// <summary>
+        /// Set on reference attributes, whose answers are items of ReferenceDataType.
+        /// </summary>
         public bool Reference { get; set; }
 
         /// <summary>
