@@ -19,14 +19,15 @@ namespace JalleTro.Engine
         BootstrapForm,
         [EnumMember(Value = "CASE_FORM")]
         CaseForm,
+        // A popup is a type of its own: its answers belong to the product behind its drill-down
+        // index, while drill-down forms answer on the life.
+        Popup,
 
-        // Names the engine code uses. Application forms are the base forms, and a popup is a
-        // drill-down form shown inline.
+        // Names the engine code uses. Application forms are the base forms.
         Application = BaseForm,
         Bootstrap = BootstrapForm,
         Ddf = DrilldownForm,
-        DrillDownForm = DrilldownForm,
-        Popup = DrilldownForm
+        DrillDownForm = DrilldownForm
     }
 
     [JsonConverter(typeof(EnumMemberStringEnumConverter))]

@@ -19,9 +19,10 @@ namespace JalleTro.Engine.Wrapper
         public IList<FormElementBase> FormElements { get; set; }
 
         /// <summary>
-        /// False for a hidden page; drilldown pages with false here are removed by ClearDDFs.
+        /// A page is visible when created; false for a hidden page; drilldown pages with false
+        /// here are removed by ClearDDFs.
         /// </summary>
-        public bool IsVisible { get; set; }
+        public bool IsVisible { get; set; } = true;
 
         public virtual NavigationElementModelType Type => NavigationElementModelType.Base;
 

@@ -96,7 +96,7 @@ namespace JalleTro.Core
                 }
                 // Loading starts in the background only when a rulebase has been synced before.
                 // Startup returns without waiting, and errors in that task are not observed here.
-                if (!String.IsNullOrEmpty(this.GetFullVersion().RulebaseUuid))
+                if (GetInstance<IRulebasePersistedService>().GetVersion() != null)
                 {
                     // Init concurrent rulebase loading - fast app startup!
 #pragma warning disable CS4014

@@ -36,6 +36,7 @@ namespace JalleTro.Services
             {
                 ErrorObject = new CommunicationProtocol.MagnumError
                 {
+                    Timestamp = System.DateTime.Now,
                     Code = exception.GetType().Name,
                     Exception = Serialize(exception),
                     Message = exception.Message,
@@ -63,6 +64,7 @@ namespace JalleTro.Services
             {
                 ErrorObject = new CommunicationProtocol.MagnumError
                 {
+                    Timestamp = System.DateTime.Now,
                     Code = exception.GetType().Name,
                     Exception = Serialize(exception),
                     Message = exception.Message,
