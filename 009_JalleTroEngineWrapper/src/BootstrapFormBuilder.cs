@@ -155,7 +155,6 @@ namespace JalleTro.Engine.Wrapper
                 var formNavigationModel = new FormNavigationElementModel
                 {
                     Uuid = definition.Uuid,
-                    IsVisible = true,
                     FormElements = new List<FormElementBase>()
                 };
                 navigationProductLevel.FormElementNavigation.Add(formNavigationModel);

@@ -157,7 +157,7 @@ namespace JalleTro.Engine.Wrapper
 				// added later.
 				foreach (var child in caseModel.NavigationModels[i].NavigationModel.NavigationList.Where(n => n.Type == NavigationElementModelType.Base))
 				{
-					model.FormElementNavigation.Add(new FormNavigationElementModel { Uuid = child.Uuid, IsVisible = true, FormElements = new List<FormElementBase>() });
+					model.FormElementNavigation.Add(new FormNavigationElementModel { Uuid = child.Uuid, FormElements = new List<FormElementBase>() });
 				}
 
 				caseModel.FormModels.Add(model);

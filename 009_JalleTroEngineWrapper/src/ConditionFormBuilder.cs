@@ -121,7 +121,7 @@ namespace JalleTro.Engine.Wrapper
 			            // The empty model must be registered first, because
 			            // PrebuildFormModelForFormDefinition looks it up with Single and fills its
 			            // elements in place.
-			            var formNavigationElementModel = new FormNavigationElementModel { Uuid = formDefinition.Uuid, IsVisible = true, FormElements = new List<FormElementBase>() };
+			            var formNavigationElementModel = new FormNavigationElementModel { Uuid = formDefinition.Uuid, FormElements = new List<FormElementBase>() };
                         formNavigationModel.FormElementNavigation.Add(formNavigationElementModel);
 			            PrebuildFormModelForFormDefinition(formDefinition, navigationElementModel.Uuid, navigationElementModel.Index, caseModel, lifeIndex, rulebase, conditionEvaluator);
                     }
