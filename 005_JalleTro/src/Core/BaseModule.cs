@@ -422,6 +422,7 @@ namespace JalleTro.Core
             var engineJsonSerializer = GetInstance<IEngineSerializationService>();
             var input = engineJsonSerializer.Deserialize<RulebaseSyncJsonModel>(reader);
             preprocessor.CheckRulebaseBeforeSync(input, engineJsonSerializer);
+            preprocessor.PreprocessRulebaseBeforeSync(input, engineJsonSerializer);
             GetInstance<IRulebasePersistedService>().SaveRulebaseJson(input);
             GetInstance<ILoggingManagementService>().LogSoftwareInfo(uiVersion, apiVersion, rulebaseHash);
             return GetFullVersion();
