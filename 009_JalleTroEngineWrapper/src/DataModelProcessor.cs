@@ -424,7 +424,8 @@ namespace JalleTro.Engine.Wrapper
              // This strips the inline prefix and its dot, the same way as in the visibility
              // callback, but with a case-sensitive search.
              var entityLocator = isMain ? answer.Locator : answer.Locator.Substring(answer.Locator.IndexOf(answer.InlineLocator, StringComparison.Ordinal) + answer.InlineLocator.Length + 1);
-             DataEntity rootEntityForNewInnerDocument = caseModel.DataModel.GetLife(lifeIndex);
+             // Bootstrap forms (life index -1) answer on the whole case.
+             DataEntity rootEntityForNewInnerDocument = lifeIndex == -1 ? caseModel.DataModel : caseModel.DataModel.GetLife(lifeIndex);
 
              bool isInline = currentFormDefintition.Type == JalleTro.Engine.FormDefinitionType.Popup;
              // In case of popup an entity needs to be linked to specific DDF.

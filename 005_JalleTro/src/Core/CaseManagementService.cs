@@ -340,7 +340,7 @@ namespace JalleTro.Core
 
             // Drilldown forms of the life are cleared, then answers of the saved form and of every
             // hidden navigation element, so answers behind hidden questions are not kept.
-            answersContext.CaseModel.FormModels[lifeIndex].ClearDDFs();
+            answersContext.CaseModel.FormModels.Single(f => f.LifeIndex == lifeIndex).ClearDDFs();
             caseModel.GetFormModelByUuidAndIndex(lifeIndex, navigationUuid, navigationIndex)
                 .ClearAnswers(answersContext, serializer);
             caseModel.FormModels.Single(f => f.LifeIndex == lifeIndex)
