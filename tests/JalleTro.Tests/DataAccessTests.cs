@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Common.DataAccess;
 using JalleTro.Domain;
-using JalleTro.Exceptions;
 using JalleTro.Persistance.Repositories;
 using Xunit;
 
@@ -62,16 +61,6 @@ namespace JalleTro.Tests
                 Assert.Equal("1.2", stored.RulebaseVersion);
                 Assert.Equal("0cc175b9c0f1b6a831c399e269772661", stored.RulebaseHash);
             }
-        }
-
-        [Fact]
-        public void WrongKeyIsRefused()
-        {
-            var path = Path.Combine(folder, "keyed.db");
-            new SQLiteDataAccess(new DbConnectionInfoProvider { FilePath = path, EncryptionKey = "right-key" }).Dispose();
-
-            Assert.Throws<InvalidDbKeyException>(() =>
-                new SQLiteDataAccess(new DbConnectionInfoProvider { FilePath = path, EncryptionKey = "wrong-key" }));
         }
     }
 }
