@@ -81,6 +81,25 @@ namespace JalleTro.Tests
         }
 
         [Fact]
+        public void SyncRulebaseFromPathReplacesTheCachedRulebaseOfTheSameVersion()
+        {
+            m.StartWithRulebase();
+            var file = Path.Combine(m.DataFolder, "files", "resync-" + Guid.NewGuid().ToString("N") + ".json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, ModuleFixture.Data("rulebase.json"));
+            Assert.True((bool)m.Call("syncRulebaseFromPath", file)["Success"]);
+            Assert.True((bool)m.Call("startCase", ModuleFixture.Data("bootstrap.json"), Guid.NewGuid().ToString(), "en")["Success"]);
+
+            var corrected = JObject.Parse(ModuleFixture.Data("rulebase.json"));
+            ((JArray)corrected["languages"]).Add(JObject.Parse("{\"uuid\":\"lang-it\",\"code\":\"it\",\"enabled\":true,\"isDefault\":false}"));
+            File.WriteAllText(file, corrected.ToString());
+            Assert.True((bool)m.Call("syncRulebaseFromPath", file)["Success"]);
+
+            var result = m.Call("startCase", ModuleFixture.Data("bootstrap.json"), Guid.NewGuid().ToString(), "it");
+            Assert.True((bool)result["Success"], result.ToString());
+        }
+
+        [Fact]
         public void MalformedRulebaseIsRejectedAndThePreviousStaysInUse()
         {
             m.StartWithRulebase();

@@ -41,7 +41,7 @@ namespace JalleTro.Core
         protected abstract void InitializeWithOptions(StartupOptions startupOptions);
         protected abstract bool IsJailbroken();
         protected abstract void EraseDatabase();
-        protected abstract (string orientation, TextReader reader) GetTextReaderForPath(string path);
+        protected abstract (string Hash, TextReader Reader) GetTextReaderForPath(string path);
         protected abstract void WriteToLog(string logText);
         #endregion Abstract
 
@@ -394,12 +394,11 @@ namespace JalleTro.Core
             // This uses the Func overload, which always runs CheckState.
             return Response(() =>
             {
-                // The orientation returned by the platform is recorded in place of the rulebase
-                // hash.
-                var (orientation, reader) = GetTextReaderForPath(path);
+                var (hash, reader) = GetTextReaderForPath(path);
                 using (reader)
                 {
-                    return SaveRulebaseAndGetVersion(reader, orientation);
+                    GetInstance<ICaseManagementService>().ClearCache();
+                    return SaveRulebaseAndGetVersion(reader, hash);
                 }
             });
         }

@@ -93,7 +93,7 @@ namespace JalleTro.Core
                     SessionId = sessionId,
                     RulebaseUuid = caseContext.CurrentRulebase?.RulebaseUuid,
                     CaseId = caseContext.CurrentCaseModel?.Uuid,
-                    ApiMethod = currentApi ?? CommonExtensions.ResolveCallingApiMethod(),
+                    ApiMethod = currentApi ?? CommonExtensions.GetApiMethodName(),
                     MethodArguments = currentApiArgs,
                     CaseModel = apiErrorFactory.BuildEncodedCaseModel()
                 }

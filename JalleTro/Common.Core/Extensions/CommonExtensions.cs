@@ -55,14 +55,6 @@ namespace Common.Core.Extensions
         }
 
         /// <summary>
-        /// The export name of the API method this call runs under, or null outside an API call.
-        /// </summary>
-        public static string ResolveCallingApiMethod()
-        {
-            return FindExportedCaller();
-        }
-
-        /// <summary>
         /// Lowercase hexadecimal MD5 of the file's content.
         /// </summary>
         public static string GetMD5HashFromFile(this string path)

@@ -64,7 +64,7 @@ namespace JalleTro.Forms.Android
         /// Tries the file system first, then packaged assets, then a URI through the content
         /// resolver; every branch caps the rulebase at 104857600 bytes (100 MiB).
         /// </summary>
-        protected override (string orientation, TextReader reader) GetTextReaderForPath(string path)
+        protected override (string Hash, TextReader Reader) GetTextReaderForPath(string path)
         {
             var validPath = GetValidatedPath(path);
             if (!string.IsNullOrEmpty(validPath))
