@@ -96,11 +96,11 @@ namespace JalleTro.Engine.Wrapper
             // benefit list unfiltered.
             if (lifeModel == null) return;
 
-            // The cast means the question's reference data must be a List; removal edits that list
-            // in place, so the filter shows in the live form definition. Matching on uuid ignores
-            // case.
+            // Removal edits the question's list in place, so the filter shows in the live form
+            // definition. Matching on uuid ignores case. A widget that gets its options through
+            // getReferenceData carries no list here.
             var benefitQuestionDefinition = GetBenefitQuestion(navigationModel, formDefinition, rulebase);
-            ((List<HostReferenceDataDefinition>)benefitQuestionDefinition.ReferenceData).RemoveAll(r=>!lifeModel.Benefits.Any(b=>b.ReferenceDataUuid.EqualsInsensitive(r.Uuid)));
+            (benefitQuestionDefinition?.ReferenceData as List<HostReferenceDataDefinition>)?.RemoveAll(r=>!lifeModel.Benefits.Any(b=>b.ReferenceDataUuid.EqualsInsensitive(r.Uuid)));
         }
 
         /// <summary>

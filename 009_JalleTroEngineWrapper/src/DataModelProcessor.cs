@@ -63,6 +63,14 @@ namespace JalleTro.Engine.Wrapper
             var formModel = caseModel.GetFormModelByUuidAndIndex(lifeIndex, navigationUuid, drilldownIndex);
             
             var formDefinition = rulebase.GetFormDefinitionByUuid(formModel.Uuid);
+
+            // The products form puts each product row on the lives chosen in it.
+            if (bootstrapFormProcessor.IsCustomProductForm(formDefinition))
+            {
+                bootstrapFormProcessor.ProcessCustomFormElements(formDefinition, rulebase, caseModel, formModel, null, null,
+                    (productLifeIndex, question, product) => ProcessQuestion(formDefinition, rulebase, caseModel, productLifeIndex, question, product));
+                return;
+            }
             
             ProcessFormElementsForSave(formModel.FormElements, caseModel, lifeIndex, formDefinition);
         }
@@ -198,6 +206,8 @@ namespace JalleTro.Engine.Wrapper
             var lifeIndex = answersContext.LifeIndex;
             var life = caseModel.DataModel.GetLife(lifeIndex);
             var baseFormDefinition = rulebase.GetFormDefinitionByUuid(answersContext.NavigationUuid);
+            // Answers on the products form reach the data model when the form is saved.
+            bool isProductForm = bootstrapFormProcessor.IsCustomProductForm(baseFormDefinition);
            
             // The evaluator must know the rulebase before any change is queued below.
             ruleEvaluator.SetCurrentRulebase(rulebase);
@@ -219,6 +229,11 @@ namespace JalleTro.Engine.Wrapper
                         answer.Answer = nextIndex.ToString();
                         break;
                     }
+                }
+
+                if (isProductForm)
+                {
+                    continue;
                 }
 
                 // The removal goes through the drill-down relinker first. The instance is only

@@ -293,7 +293,7 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
-        /// Builds an empty application form. Its name doubles as the Uuid for both the form and its
+        /// Builds an empty bootstrap form. Its name doubles as the Uuid for both the form and its
         /// main section.
         /// </summary>
         private FormDefinitionModel CreateBootstrapFormWithNameAndIndex(string name, int index)
@@ -303,7 +303,7 @@ namespace JalleTro.Engine.Wrapper
                 Name = name, 
                 Uuid = name, 
                 Index = index, 
-                Type = FormDefinitionType.Application,
+                Type = FormDefinitionType.Bootstrap,
                 MainSection = new SectionDefinitionModel()
                 {
                     Uuid = name,

@@ -18,9 +18,13 @@ namespace JalleTro.Engine.Wrapper
         public static IList<IWidgetValidator>
             BuildValidators(QuestionDefinitionModel questionDefinition, SyncResult rulebase, IDataModelLocator dataLocator)
         {
-            // The attribute is dereferenced without a null check, so the question's attribute uuid
-            // must exist in the rulebase.
             AttributeDefinitionModel attributeDefinition = rulebase.GetAttributeByUuid(questionDefinition.AttributeDefinitionUuid);
+            // The life selection question of the generated products form has no data model attribute.
+            if (attributeDefinition == null)
+            {
+                return null;
+            }
+
             WidgetValidatorType typeValidator  = new WidgetValidatorType(attributeDefinition, questionDefinition, rulebase);
             var validators = new List<IWidgetValidator>();
 
