@@ -198,6 +198,7 @@ namespace JalleTro.Engine.Wrapper
         {
             const string EDITING_FORM_NAME = "product_for_life";
             var productLifeDetailsForm = CreateBootstrapFormWithNameAndIndex(EDITING_FORM_NAME, 5);
+            productLifeDetailsForm.Type = FormDefinitionType.Popup;
 
             // Calculated attributes, the type attribute and LifeRole are left out. Type and
             // LifeRole are already asked on the products_and_lives form, and calculated values are

@@ -82,13 +82,22 @@ namespace JalleTro.Tests
             {
                 Assert.True((bool)m.Call("getFormForNavigation", "product_for_life", (string)detail["Index"], caseId, -1)["Success"]);
             }
+            var bert = (string)details.Single(d => ((string)d["Title"]).Contains("Bert"))["Index"];
+            JObject Benefit(string answer) => new JObject { ["locator"] = "bf-product-benefit[1].bq-benefit-type", ["navigationLocator"] = $"product_for_life[{bert}]", ["answer"] = answer };
+            foreach (var answer in new[] { "", "rd-benefit-death" })
+            {
+                Assert.True((bool)m.Call("processQuestions", new JArray(Benefit(answer)).ToString(), caseId, -1, "product_for_life")["Success"]);
+            }
+            Assert.True((bool)m.Call("saveForm", $"{{\"Uuid\":\"product_for_life\",\"Type\":\"Drilldown\",\"Index\":{bert}}}", caseId, -1)["Success"]);
 
             Assert.True((bool)m.Call("applyCase", caseId)["Success"]);
             Assert.True((bool)m.Call("setCaseStatus", caseId, "IN_PROGRESS", null)["Success"]);
             Assert.Equal(2, m.Call("resumeCase", caseId)["Data"]["LifeList"].Count());
-            var anna = JObject.Parse((string)m.Call("getCaseDataModel", caseId)["Data"])["childEntities"][0]["repeatingInstances"][0];
-            var products = anna["childEntities"].Single(e => (string)e["name"] == "product")["repeatingInstances"];
-            Assert.Equal(new[] { 0, int.Parse(row) }, products.Select(p => (int)p["repeatableIndex"]));
+            var lifeEntities = JObject.Parse((string)m.Call("getCaseDataModel", caseId)["Data"])["childEntities"][0]["repeatingInstances"];
+            JToken Products(int life) => lifeEntities[life]["childEntities"].Single(e => (string)e["name"] == "product")["repeatingInstances"];
+            int Benefits(JToken product) => product["childEntities"].Single(e => (string)e["name"] == "benefit")["repeatingInstances"].Count();
+            Assert.Equal(new[] { 0, int.Parse(row) }, Products(0).Select(p => (int)p["repeatableIndex"]));
+            Assert.Equal(new[] { 1, 2 }, new[] { Benefits(Products(0)[0]), Benefits(Products(1)[0]) });
         }
     }
 }
