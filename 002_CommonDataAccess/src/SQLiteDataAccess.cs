@@ -124,8 +124,8 @@ namespace Common.DataAccess
         }
 
         /// <summary>
-        /// The query is built outside the semaphore but only executed inside it. pageIndex and
-        /// pageCount are not applied, so every matching row is returned.
+        /// The query is built outside the semaphore but only executed inside it. pageIndex is
+        /// zero-based and pageCount is the number of rows per page.
         /// </summary>
         public IEnumerable<TEntity> GetPaged<TEntity, TKProperty>(int pageIndex, int pageCount,
             Expression<Func<TEntity, bool>> filter,
@@ -142,6 +142,8 @@ namespace Common.DataAccess
 
             if (filter != null)
                 query = query.Where(filter);
+
+            query = query.Skip(pageIndex * pageCount).Take(pageCount);
 
             return RunInMutex(() => query.ToList());
         }
