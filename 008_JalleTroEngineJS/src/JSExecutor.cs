@@ -19,9 +19,9 @@ namespace JalleTro.Engine.JS
         }
 
         /// <summary>
-        /// Static, so each new JSExecutor replaces the engine used by every instance.
+        /// Per instance, so each JSExecutor keeps its own engine bound to its own context.
         /// </summary>
-        private static Jint.Engine Engine;
+        private Jint.Engine Engine;
 
         public object ExecuteAndGetResult(string script)
         {
