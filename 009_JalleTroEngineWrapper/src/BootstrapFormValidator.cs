@@ -42,8 +42,8 @@ namespace JalleTro.Engine.Wrapper
 
             ValidateSection(caseSection, caseModel.DataModel, caseModel, 0);
 
-            // Every child entity of the case model counts as a life for the instance limits.
-            ValidateRepeatingSectionProperties(lifeSection, caseModel.DataModel.ChildEntities.Count);
+            // Only the lives of the case model count for the life instance limits.
+            ValidateRepeatingSectionProperties(lifeSection, caseModel.DataModel.GetLives().Count());
             foreach (var life in caseModel.DataModel.GetLives())
             {
                 int lifeIndex = life.RepeatableIndex.Value;
@@ -85,7 +85,7 @@ namespace JalleTro.Engine.Wrapper
                 // The repeater is stripped only from the last element, so earlier repeating
                 // indexes keep separate counters apart.
                 string currentLocator = (i == entityIndex) ? LocatorUtils.GetElementBeforeRepeater(locatorList[i]) : locatorList[i];
-                baseLocator = string.IsNullOrEmpty(baseLocator) ? locatorList[i] : $"{baseLocator}.{currentLocator}";
+                baseLocator = string.IsNullOrEmpty(baseLocator) ? currentLocator : $"{baseLocator}.{currentLocator}";
             }
 
             if (locatorIndexWatcher.ContainsKey(baseLocator))
@@ -153,9 +153,9 @@ namespace JalleTro.Engine.Wrapper
                 {
                     if (string.IsNullOrEmpty(ignoreChildSection) || !childSection.Name.EqualsInsensitive(ignoreChildSection))
                     {
-                        // A section counts as mandatory only by its own condition; the parent's
-                        // setting is not passed down.
-                        bool isCurrentSectionMandatory = IsConditionMandatory(childSection.ConditionalObject, entity);
+                        // A section counts as mandatory only when its parent is mandatory and its
+                        // own condition holds.
+                        bool isCurrentSectionMandatory = isMandatorySection && IsConditionMandatory(childSection.ConditionalObject, entity);
                         ValidateSection(childSection, entity, caseModel, lifeIndex, isCurrentSectionMandatory, ignoreChildSection);
                     }
                 }
