@@ -553,9 +553,9 @@ namespace JalleTro.Engine.Wrapper
 				case AttributeType.DECIMAL:
 				{
 					decimal valueAsDecimal;
-					// Decimals are parsed with the current culture, so the decimal separator
-					// accepted depends on the thread culture.
-					if (!decimal.TryParse(valueAsString, out valueAsDecimal))
+					// Decimals are parsed with the invariant culture, so the point is always the
+					// decimal separator whatever the thread culture.
+					if (!decimal.TryParse(valueAsString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueAsDecimal))
 					{
 						throw GetExceptionForAttributeType(
 							attribute.AttributeType.ToString(),
@@ -654,7 +654,14 @@ namespace JalleTro.Engine.Wrapper
 					throw ex;
 				}
 
-				return jContainer.GetValueIgnoreCase(expectedContainerNameForAttribute).ToString();
+				var token = jContainer.GetValueIgnoreCase(expectedContainerNameForAttribute);
+				// Numbers are written with the invariant culture, so the invariant parse reads them back.
+				if (token.Type == JTokenType.Float || token.Type == JTokenType.Integer)
+				{
+					return ((JValue)token).ToString(CultureInfo.InvariantCulture);
+				}
+
+				return token.ToString();
 			}
 		}
 
