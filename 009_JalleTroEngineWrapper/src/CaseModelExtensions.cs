@@ -133,7 +133,7 @@ namespace JalleTro.Engine.Wrapper
 			{
 				// The form list for the life must exist exactly once, or Single throws.
 				caseModel.FormModels.Single(f => f.LifeIndex == lifeIndex).FormElementNavigation.Remove(form);
-				RemoveNavigationForFormUuidAndIndex(caseModel, lifeIndex, formUuid, null);
+				RemoveNavigationForFormUuidAndIndex(caseModel, lifeIndex, formUuid, formIndex);
 			}
 		}
 
