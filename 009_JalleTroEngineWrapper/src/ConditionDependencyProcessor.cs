@@ -561,7 +561,7 @@ namespace JalleTro.Engine.Wrapper
       var formNavigationModel = caseModel.GetFormModelsDDFByUuid(lifeIndex, dependencyModel.FormUuid);
       if (formNavigationModel.Any())
       {
-        var navigationForm = rulebase.GetFormDefinitionByUuid(navigationUuid);
+        var navigationForm = rulebase.GetFormDefinitionByUuid(navigationUuid.GetLastUuid());
         var entity = CaseDataModelRootExtensions.GetRootDataEntity(answerLocator, navigationUuid, caseModel, lifeIndex, rulebase, navigationForm);
         foreach (var drilldown in formNavigationModel)
         {
