@@ -114,17 +114,17 @@ namespace JalleTro.Engine.Wrapper
             // value. It is null when there are no attributes or sources.
             questionUuid = dataAttributes?.FirstOrDefault()?.Sources?.FirstOrDefault()?.QuestionUuid;
 
-            // ret does not depend on attr, so it is the same on every pass. When any value
-            // matches, questionUuid ends up as the first source of the last attribute.
+            // ret is tested for each attr. When any value matches, questionUuid ends up as
+            // the first source of the last matching attribute.
             foreach (var attr in dataAttributes)
             {
                 // create a list of cs attributes
-                bool ret = dataAttributes.Select(a => a.Value).ToList().Any(v => this.ruleEvaluator.Eq(v, ddl.ActivationValue));
+                bool ret = this.ruleEvaluator.Eq(attr?.Value, ddl.ActivationValue);
 
                 // hot fix for remote DDL
                 if (ret)
                 {
-                    questionUuid = attr?.Sources.FirstOrDefault().QuestionUuid;
+                    questionUuid = attr?.Sources?.FirstOrDefault()?.QuestionUuid;
                 }
 
                 ddlActivationRule = ddlActivationRule || ret;
