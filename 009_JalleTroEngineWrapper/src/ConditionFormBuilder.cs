@@ -133,8 +133,8 @@ namespace JalleTro.Engine.Wrapper
 		{
 			// For example, if the form has Index 3 and base forms exist at 5 and 7, the entry goes
 			// at the current navigation position of the form at 5.
-			var nextBaseForm = appForm?.Elements.Where(e => e.Type == ApplicationFormElementType.BaseForm && e.Index > formElement.Index).OrderBy(a => a.Index).FirstOrDefault();
-		    // When no later base form exists, the entry is appended at the end of the list.
+			var nextBaseForm = appForm?.Elements.Where(e => e.Type == ApplicationFormElementType.BaseForm && e.Index > formElement.Index && navigationModel.NavigationList.Any(f => f.Uuid.EqualsInsensitive(e.FormDefinition.Uuid))).OrderBy(a => a.Index).FirstOrDefault();
+		    // When no later base form is in the navigation, the entry is appended at the end of the list.
 		    if (nextBaseForm == null) return navigationModel.NavigationList.Count; // no other forms
 
 		    // The later base form must already appear exactly once in the navigation, or Single
