@@ -282,8 +282,8 @@ namespace JalleTro.Engine.Wrapper
 			{
 				var locatorForChange = addingInstance
 					? $"{repeatingContainerLocator}"
-					: $"{repeatingContainerLocator}[{sourceOfRepeatingContainer.RepeatingInstances[i].RepeatingIndex}]";
-				ProcessAnswerForCopy(locatorForChange, instanceChangeReason, sourceForm, copyAnswersModel);
+					: $"{repeatingContainerLocator}[{formElementRepeatingContainer.RepeatingInstances[sourceOfRepeatingContainer.RepeatingInstances.Count + i].RepeatingIndex}]";
+				ProcessAnswerForCopy(locatorForChange, instanceChangeReason, targetForm, copyAnswersModel);
 			}
 
 			// processing the children for each pair of repeating section with the same index
@@ -292,11 +292,11 @@ namespace JalleTro.Engine.Wrapper
 			{
 				var targetInstance = formElementRepeatingContainer.RepeatingInstances[i];
 				var sourceInstance = sourceOfRepeatingContainer.RepeatingInstances[i];
-				// When both instances carry the same repeat index the child locators built from
-				// the target already address the source, so no source context is passed; only a
-				// differing index makes GetSourceElementForLocator rewrite the indexes from the
-				// source instance.
-				var sourceInstance2 = sourceInstance?.RepeatingIndex == targetInstance?.RepeatingIndex ? null : sourceInstance;
+				// When both instances carry the same repeat index and no outer source context is
+				// set, the child locators built from the target already address the source, so no
+				// source context is passed; otherwise GetSourceElementForLocator rewrites the
+				// indexes from the source instance.
+				var sourceInstance2 = sourceContext == null && sourceInstance?.RepeatingIndex == targetInstance?.RepeatingIndex ? null : sourceInstance;
 				this.ProcessFormElementsRecursive(targetInstance.ChildElements, sourceForm, targetForm, copyAnswersModel, sourceInstance2);
 			}
 		}
