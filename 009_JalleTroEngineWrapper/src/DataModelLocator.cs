@@ -162,6 +162,8 @@ namespace JalleTro.Engine.Wrapper
 
             List<object> attributes = new List<object>();
 
+            if (entities == null) return attributes;
+
             var attributeName = LocatorUtils.GetLastElement(locator);
 
             foreach (var entity in entities)
