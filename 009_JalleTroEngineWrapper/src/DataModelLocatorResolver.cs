@@ -46,11 +46,11 @@ namespace JalleTro.Engine.Wrapper
                 string currentEntityName = locatorParts[locatorIndex].Split('[', ']').First().Trim();
 
                 // SingleOrDefault throws when two children share a name and yields null when none
-                // match. Those nulls survive Any(), so the cast and Type access below would fault
-                // on them.
+                // match. Those nulls are dropped before the cast and Type access below.
                 List<DataEntityBase> childEntities = contextEntities
                     .Select(arg => arg.ChildEntities
                         .SingleOrDefault(e => e.Name.EqualsInsensitive(currentEntityName)))
+                    .Where(arg => arg != null)
                     .ToList();
 
                 // A container is flattened into its repeating instances, so one locator step can
@@ -102,7 +102,11 @@ namespace JalleTro.Engine.Wrapper
                     // dropped.
                     string attributeValueToFilter = squareBracketKeyValue.Last().Trim();
                     // Normalization uses the first entity of the unfiltered list, so an empty list
-                    // throws here. All entities are assumed to share one definition.
+                    // skips the filter. All entities are assumed to share one definition.
+                    if (!filteredList.Any())
+                    {
+                        continue;
+                    }
                     string normalizedValue = GetNormalizedAttributeValueFromLocator(entityList.First().DefinitionUuid, attributeNameToFilter, attributeValueToFilter, rulebase);
                     filteredList = filteredList.Where(e =>
                         e.Attributes.Any(a => a.Name.EqualsInsensitive(attributeNameToFilter)
@@ -193,8 +197,8 @@ namespace JalleTro.Engine.Wrapper
             {
                 // Entity searches ignore the context entity's position: they start at the case
                 // root for "case…" locators, otherwise at the life at lifeIndex. contextEntity
-                // must be non-null here unless the locator starts with "case".
-                return locator.StartsWith("case", StringComparison.OrdinalIgnoreCase) || contextEntity.Name.EqualsInsensitive("case")
+                // may be null, in which case a non-"case" locator starts at the life.
+                return locator.StartsWith("case", StringComparison.OrdinalIgnoreCase) || (contextEntity != null && contextEntity.Name.EqualsInsensitive("case"))
                     ? caseModel.DataModel
                     : caseModel.DataModel.GetLife(lifeIndex);
             }
@@ -215,10 +219,10 @@ namespace JalleTro.Engine.Wrapper
                 // normally that locator should be "LIFE.PROPOSAL.PERSON" because we don't support abbreviated locators, but we do support them.
                 string locatorPartInContextEntityChain = "";
                 // The scan runs from the deepest definition upward, so the deepest shared name is
-                // chosen. It is compared exactly against the lowercased locator parts.
+                // chosen. It is lowercased before it is compared against the locator parts.
                 for (int i = currentVirtualLocatorParts.Count - 1; i >= 0; i--)
                 {
-                    if (locatorParts.Contains(currentVirtualLocatorParts[i]))
+                    if (locatorParts.Contains(currentVirtualLocatorParts[i].ToLower()))
                     {
                         locatorPartInContextEntityChain = currentVirtualLocatorParts[i];
                         break;
@@ -228,9 +232,9 @@ namespace JalleTro.Engine.Wrapper
                 // if locator is absolute and the locatorPartInContextEntityChain is LIFE or CASE all is good, we can perform a normal search, otherwise we need to move our initial context entity to the first locatorPartInContextEntityChain
                 if (!locatorPartInContextEntityChain.EqualsInsensitive("life") && !locatorPartInContextEntityChain.EqualsInsensitive("case"))
                 {
-                    // If the definition chain has no "life" part, IndexOf returns -1 and the
+                    // If the definition chain has no "life" part, FindIndex returns -1 and the
                     // descent starts at index 0.
-                    for (int locatorPartIndex = currentVirtualLocatorParts.IndexOf("life") + 1; locatorPartIndex < currentVirtualLocatorParts.Count; locatorPartIndex++)
+                    for (int locatorPartIndex = currentVirtualLocatorParts.FindIndex(p => p.EqualsInsensitive("life")) + 1; locatorPartIndex < currentVirtualLocatorParts.Count; locatorPartIndex++)
                     {
                         string currentLocator = currentVirtualLocatorParts[locatorPartIndex];
                         DataEntityBase child = currentContextEntity.ChildEntities.SingleOrDefault(c => c.Name.EqualsInsensitive(currentLocator));
