@@ -724,8 +724,8 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
-        /// Save pass. Nested sections get no root entity, while repeating and inline instances pass
-        /// their own entity.
+        /// Save pass. Nested sections keep the current root entity, while repeating and inline
+        /// instances pass their own entity.
         /// </summary>
         private void ProcessFormElementsForSave(IList<FormElementBase> formElements, CaseModel caseModel, int lifeIndex, FormDefinitionModel formDefinition, DataEntity rootEntity = null)
         {
@@ -761,7 +761,7 @@ namespace JalleTro.Engine.Wrapper
                     var section = element as FormElementSection;
                     if (section != null)
                     {
-                        ProcessFormElementsForSave(section.ChildElements, caseModel, lifeIndex, formDefinition);
+                        ProcessFormElementsForSave(section.ChildElements, caseModel, lifeIndex, formDefinition, rootEntity);
                     }
 
                     var repeatingContainer = element as FormElementRepeatingContainer;
@@ -1057,9 +1057,8 @@ namespace JalleTro.Engine.Wrapper
                     return !string.Equals(previousValue as string, value as string, StringComparison.OrdinalIgnoreCase);
                 case AttributeDataType.Integer:
                 case AttributeDataType.Decimal:
-                    // For numbers this compares boxed references, so two equal numbers in separate
-                    // boxes count as changed.
-                    return previousValue != value;
+                    // For numbers the values are compared numerically, whatever their boxed type.
+                    return previousValue.GetDecimal() != value.GetDecimal();
                 case AttributeDataType.Date:
                 case AttributeDataType.PartialDate:
                     return !Equals(value, previousValue);
