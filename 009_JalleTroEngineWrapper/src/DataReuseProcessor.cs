@@ -77,7 +77,7 @@ namespace JalleTro.Engine.Wrapper
                     {
                         // Dates use the fixed dd/MM/yyyy form, for example 5 March 2021 gives
                         // "05/03/2021".
-                        ans = dt.ToString("dd/MM/yyyy");
+                        ans = dt.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     if (!string.IsNullOrEmpty(attributeHolder.DisclosedValue) && attributeHolder.AttributeType == AttributeDataType.Reference)
