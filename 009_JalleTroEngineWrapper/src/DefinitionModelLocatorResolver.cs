@@ -287,9 +287,10 @@ namespace JalleTro.Engine.Wrapper
                     parentsList
                         .Last(p => (p as SectionDefinitionModel)?.Repeating == true);
 
-                // The first case-insensitive occurrence of the parent uuid in the locator is used
-                // as the split point.
-                var definitionParentUuidIndex = locator.IndexOf(definitionParent.Uuid, StringComparison.OrdinalIgnoreCase);
+                // The start of the locator segment that belongs to the parent is used as the split
+                // point, since each parent contributes one dotted segment in order.
+                var definitionParentPosition = parentsList.ToList().IndexOf(definitionParent);
+                var definitionParentUuidIndex = string.Join(".", locator.Split('.').Take(definitionParentPosition)).Length + (definitionParentPosition > 0 ? 1 : 0);
 
                 var sectionPath = locator.Substring(0, definitionParentUuidIndex + definitionParent.Uuid.Length); //life.lifeAssured[1].lifeAssured[?]
                 var parentFormElement = formNavigationModel?.GetElementForLocator(sectionPath) as FormElementRepeatingContainer;
