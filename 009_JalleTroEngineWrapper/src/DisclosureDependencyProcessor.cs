@@ -520,7 +520,7 @@ namespace JalleTro.Engine.Wrapper
                 {
                     var ddlEntityCandidate = ddlEntityCandidates[i];
                     //from the queue these are the repeating entities 
-                    var attr = ddlEntityCandidate.Attributes.Single(t => Equals(t.Value, attributeValue));
+                    var attr = ddlEntityCandidate.GetAttributeByUuid(groupedItem.DestinationAttributeUuid);
                     // True when no queued link driven by the answered attribute activates this
                     // value, meaning this answer no longer supports the entry.
                     var isActivationQue = !activationQueue
