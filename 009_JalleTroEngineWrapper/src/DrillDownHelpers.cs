@@ -124,7 +124,7 @@ namespace JalleTro.Engine.Wrapper
                 .Where(e =>
                     e.Type == ApplicationFormElementType.BaseForm &&
                     e.Index > formElement.Index &&
-                    navigationModel.NavigationList.Any(n => string.Equals(n.Uuid, e.Uuid)))
+                    navigationModel.NavigationList.Any(n => n.Uuid.EqualsInsensitive(e.FormDefinition?.Uuid)))
                 .OrderBy(a => a.Index).FirstOrDefault();
 
             if (nextBaseForm == null)
@@ -173,12 +173,11 @@ namespace JalleTro.Engine.Wrapper
         
         public static int GetReferenceDataIndex(SyncResult rulebase, AttributeDefinitionModel attributeDefinition, string valueUuid)
         {
-            // The Uuid match is case-sensitive. A value missing from the reference data makes
-            // FirstOrDefault return null, which throws on .Index, while a present item with a null
-            // Index gives 0.
+            // The Uuid match is case-sensitive. A value missing from the reference data, or a
+            // present item with a null Index, gives 0.
             return rulebase.GetReferenceModelForAttribute(attributeDefinition).ReferenceData
                 .FirstOrDefault(s => s.Uuid.Equals(valueUuid))
-                .Index ?? 0;
+                ?.Index ?? 0;
         }
         public static int GetDrilldownReferenceDataIndex(FormNavigationElementDrilldownModel drilldownModel,
             CaseModel caseModel, int lifeIndex, IRulebaseSyncResult rulebaseSync)
@@ -190,7 +189,11 @@ namespace JalleTro.Engine.Wrapper
                 ?.RepeatingInstances.SingleOrDefault(e => e.RepeatableIndex == drilldownModel.DrilldownIndex);
             // The activation UUID is looked up from the instance's stored type value. If no
             // mapping exists, the stored value itself is used.
-            var activationSourceAttribute = ddfDataEntity.GetTypeAttribute();
+            var activationSourceAttribute = ddfDataEntity?.GetTypeAttribute();
+            if (activationSourceAttribute?.Value == null)
+            {
+                return 0;
+            }
             //Trying to find activation UUID by destination value.
             object activationUuid = attDefinition.GetActivationUuidByDestinationUuid(rulebase, activationSourceAttribute.Value.ToString(),
                                         attDefinition.Uuid, activationSourceAttribute.DefinitionUuid) ??
