@@ -179,7 +179,7 @@ namespace JalleTro.Engine.Wrapper
                             foreach (var formModel in formModels)
                             {
                                 // recursive search for nested ddfs
-                                FindInlineContainerForDDFRecursive(formModel.FormElements, drilldownModel, activationQuestionUuid, activationIndex, answerLocator, formDefinition, caseModel, lifeIndex, rulebase, isForDeactivation, ref found);
+                                FindInlineContainerForDDFRecursive(formModel.FormElements, drilldownModel, activationQuestionUuid, activationIndex, answerLocator, rulebase.GetFormDefinitionByUuid(formModel.Uuid), caseModel, lifeIndex, rulebase, isForDeactivation, ref found);
                             }
                         }
                     }
@@ -286,7 +286,7 @@ namespace JalleTro.Engine.Wrapper
                 var ddfNavigationModel = new NavigationElementModel
                 {
                     Uuid = drilldownModel.Uuid,
-                    Title = drilldownModel.DisclosedTitle,
+                    Title = title,
                     Icon = FormPropertyExtractor.GetIconNameFromDefinition(formDefinition),
                     Progress = FormProgressCalculator.CalculateProgress(drilldownModel, rulebase, caseModel, lifeIndex),
                     Type = NavigationElementModelType.Drilldown,
@@ -340,7 +340,7 @@ namespace JalleTro.Engine.Wrapper
             }
 
             //if there is not proper placeholder stop insertion
-            if (ddfPlaceholder == null || ddfPlaceholder.Index < triggeringForm.Index)
+            if (ddfPlaceholder == null || ddfPlaceholder.Index < triggeringForm?.Index)
             {
                 return -1;
             }
