@@ -58,7 +58,7 @@ namespace JalleTro.Engine.Wrapper
             DataAttribute typeAttribute = dataEntity.GetTypeAttribute();
             var isSingleDecision = DrilldownSingleDecisionHandler.IsSingleDecisionDuplicateEntity(dataEntity, caseModel, lifeIndex, rulebase, isVisibilityActivated);
 
-            string sourceQuestionUuid = typeAttribute.GetQuestionSourceUuid();
+            string sourceQuestionUuid = typeAttribute?.GetQuestionSourceUuid();
             bool isSameDisclosure = IsSameDisclosure(typeAttribute, ddfFormDefinition, existingDDFForms);
 
             // An explicit visibility flag only toggles an existing form. It does so when the
@@ -109,13 +109,13 @@ namespace JalleTro.Engine.Wrapper
         /// <summary>
         /// True only when the type value is disclosed, comes from at most one source or its last
         /// source is not of the Discolsed kind, and an existing form with the same uuid already
-        /// carries that value as its title. Sources.Last() throws on an attribute with no sources.
+        /// carries that value as its title. An attribute with no sources yields false.
         /// </summary>
         private bool IsSameDisclosure(DataAttribute typeAttribute, FormDefinitionModel ddfFormDefinition, IList<Tuple<string, string>> existingDDFForms)
         {
             if (typeAttribute != null)
             {
-                if (!string.IsNullOrEmpty(typeAttribute.Sources.Last().DisclosedValue)
+                if (!string.IsNullOrEmpty(typeAttribute.Sources.LastOrDefault()?.DisclosedValue)
                     && !string.IsNullOrEmpty(typeAttribute.DisclosedValue))
                 {
                     if (typeAttribute.Sources.Count <= 1 
@@ -241,6 +241,14 @@ namespace JalleTro.Engine.Wrapper
             {
                 // Throws if the entity has no RepeatableIndex. The same holds for CreateDDFForm's
                 // call.
+                if (form.DrilldownIndex == SingleDecisionIndex)
+                {
+                    NavigationElementModel navigationElement = caseModel.GetNavigationModelDDFByUuid(lifeIndex, SingleDecisionIndex, form.Uuid);
+                    if (navigationElement != null)
+                    {
+                        navigationElement.Index = entity.RepeatableIndex.Value;
+                    }
+                }
                 form.DrilldownIndex = entity.RepeatableIndex.Value;
                 form.IsVisible = true;
                 form.ActivationQuestionSource = activationQuestionUuid;
