@@ -185,11 +185,11 @@ namespace JalleTro.Engine.Wrapper
                 var entity = caseModel.DataModel.GetLife(lifeIndex).GetEntityWithUuid(answer.EntityDefinitionUuid) as DataEntityContainer;
                 int? currentEntityIndex = answer.GetEntityRepeatingIndex(entity);
 
-                // Uses the latest state for the entity definition; no state makes LastOrDefault
-                // return null and this line throws.
+                // Uses the latest state for the entity definition; with no state, the answer is
+                // skipped.
                 var entityState = duplicateStates
                                      .LastOrDefault(e => e.EntityDefinition.Uuid.EqualsInsensitive(answer.EntityDefinitionUuid))
-                                     .InvalidEntityTrackingList.SingleOrDefault(e => e.RepeatableIndex == currentEntityIndex);
+                                     ?.InvalidEntityTrackingList.SingleOrDefault(e => e.RepeatableIndex == currentEntityIndex);
 
                 var attributeState = entityState?.AttributeList?.SingleOrDefault(a => a.LocatorInForm.EqualsInsensitive(answer.Locator));
                 if (attributeState != null && attributeState.IsTypeAttribute)
