@@ -45,9 +45,9 @@ namespace JalleTro.Engine.Wrapper
                 var childVisibilityDDF = isVisibilityActivated.HasValue && caseModel.GetFormModelDDFByClassifier(lifeIndex, dataEntity.RepeatableIndex, dataEntity.GetClassifierTypeForEntity(rulebase.GetRootDataModel())) != null;
                 var isCurrentUnrecognized = IsEntityUnrecognized(dataEntity, rulebase);
                 // Unrecognized entities are never single-decision; otherwise it needs a
-                // replaceable sibling without an active child drilldown, or more than one type
+                // replaceable sibling without an active child drilldown, and at most one type
                 // source.
-                return (!isCurrentUnrecognized && (nextDuplicateEntity != null && !childVisibilityDDF || typeAttributesCount > 1));
+                return (!isCurrentUnrecognized && nextDuplicateEntity != null && !childVisibilityDDF && typeAttributesCount <= 1);
             }
 
             return false;
