@@ -51,13 +51,16 @@ namespace JalleTro.Engine.Wrapper
             {
                 return null;
             }
-            // A missing form element counts as an empty answer, but the error is still written to
-            // formElement when a duplicate is found, so a duplicate implies a non-null element.
+            // A missing form element counts as an empty answer, and the error is written to
+            // formElement only when the element exists.
             var result = ProcessDuplicateValidation(questionLocator, formElement?.Answer ?? "", rootEntity.RepeatableIndex, entity, (SyncResult)syncResult, formDefinition, false);
             if (result.IsDuplicate)
             {
-                formElement.HasError = true;
-                formElement.ErrorText = "Duplicate disclosures!";
+                if (formElement != null)
+                {
+                    formElement.HasError = true;
+                    formElement.ErrorText = "Duplicate disclosures!";
+                }
                 processQuestion.AddDuplicateValidationError(questionLocator, "Duplicate disclosures!");
             }
             return result;
