@@ -35,11 +35,11 @@ namespace JalleTro.Engine.Wrapper
         }
 
         /// <summary>
-        /// Uses default global settings, not RulebaseSettings, unlike the reader overload below.
+        /// Uses RulebaseSettings, like the reader overload below.
         /// </summary>
         public T Deserialize<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json);
+            return JsonConvert.DeserializeObject<T>(json, this.RulebaseSettings);
         }
 
         public T Deserialize<T>(TextReader reader)
