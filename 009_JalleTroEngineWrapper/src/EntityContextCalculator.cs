@@ -55,7 +55,7 @@ namespace JalleTro.Engine.Wrapper
                 // SingleOrDefault throws if the parent chain holds two records of the target
                 // definition, and the cast yields null when nothing matches.
                 var parentDataEntity = GetListWithParentEntities(lifeEntity, trigger)
-                    .SingleOrDefault(p => p is DataEntity d && string.Equals(d.DefinitionUuid, targetEntityUuid)) as DataEntity;
+                    ?.SingleOrDefault(p => p is DataEntity d && string.Equals(d.DefinitionUuid, targetEntityUuid)) as DataEntity;
                 if (parentDataEntity != null)
                 {
                     return parentDataEntity;
