@@ -95,9 +95,9 @@ namespace JalleTro.Engine.Wrapper
                 // A minimum part length of 1 allows single-digit days and months such as
                 // "8/5/2009".
                 var result = GetNormalizedDateForPartialComponents(split, partialDate, 1);
-                return result.ToString("dd/MM/yyyy");
+                return result.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
             }
-            catch (MagnumInternalException)
+            catch (Exception ex) when (ex is MagnumInternalException || ex is ArgumentOutOfRangeException)
             {
                 // Text that does not look like a date is returned unchanged, not rejected.
                 return partialDate;
@@ -123,7 +123,7 @@ namespace JalleTro.Engine.Wrapper
                 var result = GetNormalizedDateForPartialComponents(split, partialDate, 2);
                 return result.ToString("yyyy-MM-dd");
             }
-            catch (MagnumInternalException)
+            catch (Exception ex) when (ex is MagnumInternalException || ex is ArgumentOutOfRangeException)
             {
                 return partialDate;
             }
@@ -145,8 +145,8 @@ namespace JalleTro.Engine.Wrapper
             }
 
             // An out-of-range day or month throws ArgumentOutOfRangeException from the DateTime
-            // constructor. Callers catch only MagnumInternalException, so that exception is not
-            // caught by them.
+            // constructor. Callers catch it along with MagnumInternalException and return the
+            // input.
             var parsedComponents = components.Select(a => int.Parse(a)).ToList();
             var shouldReturnCurrentDate = ShouldReturnCurrentDate(parsedComponents);
             if (parsedComponents.Count() == 1)
