@@ -46,10 +46,9 @@ namespace JalleTro.Engine.Wrapper
                             return equals;
                         }
 
-                        // The index is taken from the first answer in the batch, not from the
-                        // current one, so every answer in a batch is matched against the same
-                        // drilldown instance.
-                        bool drilldownIndexEquals = ((FormNavigationElementDrilldownModel)arg).DrilldownIndex == answers.First().GetNavigationIndex();
+                        // The index is taken from the current answer, so each answer in a batch
+                        // is matched against its own drilldown instance.
+                        bool drilldownIndexEquals = ((FormNavigationElementDrilldownModel)arg).DrilldownIndex == answer.GetNavigationIndex();
 
                         return equals && drilldownIndexEquals;
                     });
