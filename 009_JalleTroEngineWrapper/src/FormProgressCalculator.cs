@@ -128,7 +128,7 @@ namespace JalleTro.Engine.Wrapper
             if (answered && string.Equals(question.Answer, "EMPTY"))
             {
                 QuestionDefinitionModel questionDef = rulebase.GetElementDefinitionByFormAndElementUuid(formUuid, question.Uuid) as QuestionDefinitionModel;
-                AttributeDefinitionModel attribute = rulebase.GetRootDataModel().GetDataModelAttributeByUuid(questionDef.AttributeDefinitionUuid);
+                AttributeDefinitionModel attribute = questionDef == null ? null : rulebase.GetRootDataModel().GetDataModelAttributeByUuid(questionDef.AttributeDefinitionUuid);
 
                 answered = attribute != null && attribute.AttributeType != AttributeType.Multiselect;
             }
