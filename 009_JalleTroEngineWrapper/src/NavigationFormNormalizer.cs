@@ -55,7 +55,7 @@ namespace JalleTro.Engine.Wrapper
                     currentDrilldownClassifier = classifier;
                 }
                 // At the last item of an open run, a footer goes after it.
-                var endOfList = i == navigation.NavigationList.Count() - 1 && isInDrilldownQueue;
+                var endOfList = i == navigation.NavigationList.Count() - 1 && isInDrilldownQueue && isDrilldown;
                 // XOR is true where the drilldown state and the queue state differ, which marks
                 // the start of a run or the first item after it.
                 if (isDrilldown ^ isInDrilldownQueue || endOfList)
