@@ -58,6 +58,7 @@ namespace JalleTro.Engine.Wrapper
             {
                 int inlineIndex = visibility.Locator.IndexOf(visibility.InlineLocator, StringComparison.OrdinalIgnoreCase) + visibility.InlineLocator.Length + 1;
                 var locatorWithoutInlinePart = visibility.Locator.Substring(inlineIndex);
+                locator = locatorWithoutInlinePart;
 
                 formUuid = visibility.InlineLocator.GetLastUuid();
                 repeatingIndex = visibility.InlineLocator.TryToGetRepeatingIndex();
@@ -65,9 +66,9 @@ namespace JalleTro.Engine.Wrapper
             }
 
             FormNavigationElementModel formModelByUuidAndIndex = caseModel.GetFormModelByUuidAndIndex(lifeIndex, formUuid, repeatingIndex);
-            FormElementBase elementForLocator = FormModelLocatorResolver.GetElementForLocator(formModelByUuidAndIndex, visibility.Locator, false, null);
-            // The full locator is used both to resolve the element and as the base of the locators
-            // built for nested questions.
+            FormElementBase elementForLocator = FormModelLocatorResolver.GetElementForLocator(formModelByUuidAndIndex, locator, false, null);
+            // The locator relative to the resolved form is used to resolve the element; the full
+            // locator is the base of the locators built for nested questions.
             var list2 = GetListOfQuestionsFromVisibilityRecursive(elementForLocator, visibility, questionValidationFunc, formDefinition, mainFormDefinition, visibility.Locator, caseModel, lifeIndex, rulebase);
 
             visibilities.AddRange(list2);
