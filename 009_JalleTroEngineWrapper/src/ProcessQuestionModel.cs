@@ -98,7 +98,7 @@ namespace JalleTro.Engine.Wrapper
 
         /// <summary>
         /// Toggles: an opposite entry for the same locator is cancelled and removed, otherwise the
-        /// new entry is added. The new entry is returned even when it was not stored.
+        /// new entry is added unless a matching one is already stored. The new entry is returned even when it was not stored.
         /// </summary>
         public ProcessValidationSectionModel AddDuplicateValidationError(string locator, string errorText, bool isValid = false)
         {
@@ -116,7 +116,7 @@ namespace JalleTro.Engine.Wrapper
             {
                 SectionValidationList.Remove(removeValidation);
             }
-            else
+            else if (!SectionValidationList.Any(s => s.Locator.Equals(locator) && s.IsValid == isValid))
             {
                 SectionValidationList.Add(addValidation);
             }
