@@ -36,12 +36,12 @@ namespace JalleTro.Engine.Wrapper
 
         public static DateTime GetDateValue(this FormElementAbsolutePropertyModel property)
         {
-            // Numbers are treated as milliseconds since 1970-01-01 local time; for example
+            // Numbers are treated as milliseconds since 1970-01-01 UTC; for example
             // 86400000 gives 1970-01-02 00:00.
             if (property.Value.IsNumber())
             {
                 var milliSeconds = TimeSpan.FromMilliseconds(property.GetLongValue());
-                return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local).Add(milliSeconds);
+                return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(milliSeconds);
             }
 
             // Throws when the text cannot be parsed with the default formats, and a null Value
