@@ -63,7 +63,7 @@ namespace JalleTro.Engine.Wrapper
                 {
                     var attributeUuid = widgetValidationService.GetAttributeDefinitionForQuestionUuid(recepientQuestion.Uuid);
                     var attributeHolder =
-                        formList.AttributeList.SingleOrDefault(a => string.Equals(a.AttributeUuid, attributeUuid));
+                        formList.AttributeList.FirstOrDefault(a => string.Equals(a.AttributeUuid, attributeUuid));
 
                     if (attributeHolder == null)
                     {

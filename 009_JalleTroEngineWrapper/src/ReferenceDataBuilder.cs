@@ -51,6 +51,13 @@ namespace JalleTro.Engine.Wrapper
             var defaultLanguage = rulebase.GetDefaultLanguageCode();
             var attributeDefinition = rulebase.GetRootDataModel().GetDataModelAttributeByUuid(questionDefinition.AttributeDefinitionUuid);
             
+            // This check has to come before anything dereferences attributeDefinition. The life
+            // selection question has no attribute in the data model and gets its options from the
+            // case's lives.
+            if (attributeDefinition == null
+                && questionDefinition.AttributeDefinitionUuid.EqualsInsensitive("LIFE_SELECTION_ATTRIBUTE"))
+                return GatherReferenceDataForLifeBootstrapForm(caseModel);
+
             if (questionDefinition.DataType == FormElementDataType.Select)
             {
                 // SingleOrDefault throws if more than one dictionary matches. GetReferenceCount
@@ -64,13 +71,6 @@ namespace JalleTro.Engine.Wrapper
                 return dictionary.GetPhraseListForAttribute(rulebase, caseModel.Language, defaultLanguage,
                     questionDefinition.GetUuidListFromSubset());
             }
-
-            // This check has to come before anything dereferences attributeDefinition. The life
-            // selection question has no attribute in the data model and gets its options from the
-            // case's lives.
-            if (attributeDefinition == null
-                && questionDefinition.AttributeDefinitionUuid.EqualsInsensitive("LIFE_SELECTION_ATTRIBUTE"))
-                return GatherReferenceDataForLifeBootstrapForm(caseModel);
 
             // Single-use options are filtered against answers already given, but only when a
             // locator is supplied. Otherwise the plain subset is used.
@@ -125,9 +125,9 @@ namespace JalleTro.Engine.Wrapper
 
                 foreach (var attribute in reuseAttributeUuids)
                 {
-                    // SingleOrDefault throws if a holder has two attributes with the same uuid.
-                    // That can happen after relabelling in GetAllReusableDataEntities.
-                    var matchingHolder = holder.AttributeList.SingleOrDefault(a => a.AttributeUuid.Equals(attribute.AttributeDefinitionUuid));
+                    // A holder can have two attributes with the same uuid after relabelling in
+                    // GetAllReusableDataEntities; the first one is used.
+                    var matchingHolder = holder.AttributeList.FirstOrDefault(a => a.AttributeUuid.Equals(attribute.AttributeDefinitionUuid));
                     if (matchingHolder != null)
                         title += "; " + matchingHolder.DisplayValue;
                 }
