@@ -153,7 +153,7 @@ namespace JalleTro.Engine.Wrapper
             var roleAttributeDefinition =
                 productEntityDefinition.AttributeDefinitions.Single(a => a.Name.EqualsInsensitive("LifeRole"));
             // The result is null when no question in the product form refers to LifeRole, and that
-            // null then becomes a child of the "lives" section.
+            // null is then left out of the "lives" section.
             var roleQuestionDefinition = FindQuestionDefinitionForAttributeUuid(productForm.MainSection, roleAttributeDefinition.Uuid);
 
             // This section repeats once per life within each product, so each row pairs a role
@@ -167,7 +167,7 @@ namespace JalleTro.Engine.Wrapper
                 Repeating = true,
                 InLine = false,
                 ChildDefinitions =
-                    new System.Collections.Generic.List<FormElementDefinitionModel> {roleQuestionDefinition, lifeDropdownQuestionDefinition}
+                    new System.Collections.Generic.List<FormElementDefinitionModel> {roleQuestionDefinition, lifeDropdownQuestionDefinition}.Where(d => d != null).ToList()
             };
 
             // Product type question
@@ -186,7 +186,7 @@ namespace JalleTro.Engine.Wrapper
                 Index = 1,
                 Repeating = true,
                 InLine = false,
-                ChildDefinitions = new System.Collections.Generic.List<FormElementDefinitionModel> { productTypeQuestionDefinition, lifeAndTeamSectionDefinition }
+                ChildDefinitions = new System.Collections.Generic.List<FormElementDefinitionModel> { productTypeQuestionDefinition, lifeAndTeamSectionDefinition }.Where(d => d != null).ToList()
             };
 
             productLifeForm.MainSection.ChildDefinitions.Add(productSectionDefinition);
@@ -222,9 +222,12 @@ namespace JalleTro.Engine.Wrapper
 
             // Add the benefits
             var benefitSection = FindSectionDefinitionForName(productForm.MainSection, "benefit");
-            // If the product form has no section named "benefit", the search returns null and that
-            // null is still added as a child.
-            productLifeDetailsForm.MainSection.ChildDefinitions.Add(benefitSection);
+            // If the product form has no section named "benefit", the search returns null and
+            // nothing is added.
+            if (benefitSection != null)
+            {
+                productLifeDetailsForm.MainSection.ChildDefinitions.Add(benefitSection);
+            }
 
             return productLifeDetailsForm;
         }
