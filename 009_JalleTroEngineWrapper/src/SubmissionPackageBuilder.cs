@@ -48,7 +48,7 @@ namespace JalleTro.Engine.Wrapper
       var deviceInfo = this.loggingPersistedService.GetDeviceInfo();
       var softwareInfo = this.loggingPersistedService.GetLatestSoftwareInfo();
       // A missing Agency attribute leaves SubmittedBy as an empty string rather than null.
-      var userName = caseModel.DataModel.GetAttributeByName("Agency")?.Value.ToString();
+      var userName = caseModel.DataModel.GetAttributeByName("Agency")?.Value?.ToString();
 
       // Device Software attributes
       var softwareData = new DeviceSoftware
@@ -419,6 +419,11 @@ namespace JalleTro.Engine.Wrapper
     private string GetFormattedDate(DataAttribute attribute, bool isPartial = false)
     {
       // Values that are neither DateTime nor parseable return null, which omits the value.
+      if (attribute.Value == null)
+      {
+        return null;
+      }
+
       var value = attribute.Value as DateTime? ?? DateUtils.ParseDateWithDefaultFormats(attribute.Value.ToString());
 
       if (!value.HasValue)
