@@ -31,11 +31,15 @@ namespace JalleTro.Engine.Wrapper
                 ReferenceDataModel referenceData = userMessages.SingleOrDefault(m => m.Code.Equals(uuid));
                 if (referenceData != null)
                 {
-                    return TranslationService.GetTranslation(referenceData.Label, languageCode, defaultLanguage);
+                    string translation = TranslationService.GetTranslation(referenceData.Label, languageCode, defaultLanguage);
+                    if (!string.IsNullOrEmpty(translation))
+                    {
+                        return translation;
+                    }
                 }
             }
 
-            // Used when no message list is set, the list is empty or the code is not found.
+            // Used when no message list is set, the list is empty, the code is not found or it has no translation.
             return defaultValue ?? "Unknown validation error has occured";
         }
 
