@@ -441,9 +441,9 @@ namespace JalleTro.Engine.Evaluator
 
         public bool WithinPeriod(object value, PeriodWrapper period)
         {
-            // The value must be a string. Any other type throws an InvalidCastException before the
-            // date check.
-            DateTime? date = DateUtils.ParseDateWithDefaultFormats((string)value);
+            // The value must be a DateTime or a string. Any other type throws an InvalidCastException
+            // before the date check.
+            DateTime? date = (value as DateTime?) ?? DateUtils.ParseDateWithDefaultFormats((string)value);
             if (date == null)
             {
                 throw new MagnumJSCalculationException("011", string.Format("{0} value is not representing date attribute", value)){ Parameters = new[] { value.ToString() }};
