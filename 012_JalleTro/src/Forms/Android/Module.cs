@@ -84,10 +84,14 @@ namespace JalleTro.Forms.Android
             var stream = GetAsset(strippedPath);
             if (stream != null)
             {
-                var streamReader = new StreamReader(stream);
-                InputLimitValidator.CheckInputLength(streamReader, 104857600L, "Rulebase");
+                var memoryStream = new MemoryStream();
+                using (stream) stream.CopyTo(memoryStream);
+                memoryStream.Position = 0;
+                var streamHash = memoryStream.GetMD5HashFromStream();
+                memoryStream.Position = 0;
 
-                var streamHash = stream.GetMD5HashFromStream();
+                var streamReader = new StreamReader(memoryStream);
+                InputLimitValidator.CheckInputLength(streamReader, 104857600L, "Rulebase");
                 return (streamHash, streamReader);
             }
 
@@ -100,9 +104,13 @@ namespace JalleTro.Forms.Android
             {
                 var resolver = global::Android.App.Application.Context.ApplicationContext.ContentResolver;
                 var streams = resolver.OpenInputStream(uri);
-                var streamReader = new StreamReader(streams);
+                var memoryStream = new MemoryStream();
+                using (streams) streams.CopyTo(memoryStream);
+                memoryStream.Position = 0;
+                var streamHash = memoryStream.GetMD5HashFromStream();
+                memoryStream.Position = 0;
+                var streamReader = new StreamReader(memoryStream);
                 InputLimitValidator.CheckInputLength(streamReader, 104857600L, "Rulebase");
-                var streamHash = streams.GetMD5HashFromStream();
                 return (streamHash, streamReader);
             }
 
