@@ -144,6 +144,7 @@ namespace JalleTro.Forms.Android
             {
                 listmyUsers = (listmyUsers.Where(filter));
             }
+            listmyUsers = listmyUsers.Skip(pageIndex * pageCount).Take(pageCount);
             return listmyUsers;
         }
 
@@ -178,7 +179,7 @@ namespace JalleTro.Forms.Android
 
         public IEnumerable<TEntity> Delete<TEntity>(Expression<Func<TEntity, bool>> filter) where TEntity : Entity, new()
         {
-            var ents = this.Find<TEntity>(filter);
+            var ents = new List<TEntity>(this.Find<TEntity>(filter));
             foreach (var ent in ents)
             {
                 this.Remove(ent);
@@ -200,16 +201,32 @@ namespace JalleTro.Forms.Android
         {
             // Commit runs only after the action returns without throwing.
             this.conn.BeginTransaction();
-            var ret = action();
-            this.conn.Commit();
-            return ret;
+            try
+            {
+                var ret = action();
+                this.conn.Commit();
+                return ret;
+            }
+            catch
+            {
+                this.conn.Rollback();
+                throw;
+            }
         }
 
         public void RunInTransation(Action action)
         {
             this.conn.BeginTransaction();
-            action();
-            this.conn.Commit();
+            try
+            {
+                action();
+                this.conn.Commit();
+            }
+            catch
+            {
+                this.conn.Rollback();
+                throw;
+            }
         }
 
     }
