@@ -68,15 +68,12 @@ namespace JalleTro.Core
                 return 0;
             }
 
-            // Here offset moves the read position forward, not an index into buffer, and the data
-            // is always copied to the start of the buffer.
-            if (Position + offset >= Length)
+            // offset is an index into buffer; the data is copied into the buffer starting there.
+            if (Position >= Length)
             {
                 return 0;
             }
                 
-
-            Position += offset;
 
             var rows = adapter.GetChanks((int)Position, count);
 
@@ -101,7 +98,7 @@ namespace JalleTro.Core
 
                 // Copying stops once count bytes are filled, even if more rows were returned.
                 var l = Math.Min(remainder, item.Size - soffset);
-                Array.Copy(item.Blob, soffset, buffer, boffset, l);
+                Array.Copy(item.Blob, soffset, buffer, offset + boffset, l);
                 boffset = boffset + l;
                 remainder = remainder - l;
                 Position = Position + l;

@@ -64,13 +64,12 @@ namespace JalleTro.Core
             {
                 return 0;
             }
-            // offset is added to Position as a skip, not treated as a buffer index; the data is
-            // always copied from buffer index 0.
-            if ((int)Position + offset >= Length)
+            // offset is treated as a buffer index; the data is copied into the buffer starting
+            // there.
+            if (Position >= Length)
             {
                 return 0;
             }
-            Position = Position + offset;
             var chanks = adapter.GetChanks((int)Position, count);
             if (chanks.FirstOrDefault() == null)
             {
@@ -92,7 +91,7 @@ namespace JalleTro.Core
                 // Caps each copy at both what is still requested and what is left in the chunk, so
                 // a read never returns more than count.
                 int copy = Math.Min(remind, chank.Size - start);
-                Array.Copy(chank.Blob, start, buffer, shift, copy);
+                Array.Copy(chank.Blob, start, buffer, offset + shift, copy);
                 shift += copy;
                 remind -= copy;
                 Position = Position + copy;
