@@ -87,6 +87,38 @@ namespace JalleTro.Tests
         }
 
         [Fact]
+        public void ConditionShowsABaseFormWhileTheNextOneStaysHidden()
+        {
+            // Two base forms after the health form: one for smokers, then one for non-smokers.
+            m.StartWithRulebase(rulebase =>
+            {
+                var condition = rulebase.SelectToken("$..childDefinitions[?(@.uuid=='q-cigarettes')].formConditionalObject");
+                // The condition maps are kept per main section uuid, also across a new sync.
+                rulebase["baseForms"][0]["mainSection"]["uuid"] = "form-health-main-with-forms";
+                foreach (var (uuid, index, smoker) in new[] { ("form-smoker", 2, "rd-yes"), ("form-non-smoker", 3, "rd-no") })
+                {
+                    var shownWhen = condition.DeepClone();
+                    shownWhen.SelectToken("$..value").Replace(smoker);
+                    ((JArray)rulebase["baseForms"]).Add(new JObject
+                    {
+                        ["uuid"] = uuid, ["name"] = uuid, ["type"] = "BASE_FORM", ["index"] = index, ["title"] = rulebase["baseForms"][0]["title"],
+                        ["mainSection"] = new JObject { ["uuid"] = uuid + "-main", ["elementType"] = "SECTION", ["childDefinitions"] = new JArray() }
+                    });
+                    ((JArray)rulebase["applicationForms"][0]["elements"]).Add(new JObject
+                    {
+                        ["uuid"] = "afe-" + uuid, ["type"] = "FORM", ["index"] = index, ["formDefinition"] = new JObject { ["uuid"] = uuid }, ["formConditionalObject"] = shownWhen
+                    });
+                }
+            });
+            var caseId = StartCase();
+
+            Process(caseId, Answer("q-smoker", "rd-yes"));
+
+            var navigation = m.Call("getNavigationForLife", caseId, 0)["Data"]["NavigationList"].Select(n => (string)n["Uuid"]);
+            Assert.Equal(new[] { "form-health", "form-smoker" }, navigation);
+        }
+
+        [Fact]
         public void ValidationMessagesFollowTheCaseLanguage()
         {
             m.StartWithRulebase();
@@ -273,6 +305,7 @@ namespace JalleTro.Tests
             var messages = new UserMessagesResolver();
             var question = new QuestionDefinitionModel { DataType = FormElementDataType.Date };
             var date = new WidgetValidatorType(new AttributeDefinitionModel { AttributeType = AttributeType.DATE }, question, null);
+            var partialDate = new WidgetValidatorType(new AttributeDefinitionModel { AttributeType = AttributeType.PARTIAL_DATE }, question, null);
             var calculated = new WidgetValidatorType(new AttributeDefinitionModel { AttributeType = AttributeType.INTEGER, CalculationRule = new CalculationRuleModel() }, question, null);
             ProcessQuestionModel Validate(WidgetValidatorBase validator, string answer)
             {
@@ -284,6 +317,8 @@ namespace JalleTro.Tests
             Assert.False(Validate(date, "05/03/2024").HasError);
             Assert.Equal("Please enter a valid date in the following format: dd/MM/yyyy", Validate(date, "5.3.2024").ErrorText);
             Assert.True(Validate(date, "31/02/2024").HasError);
+            Assert.True(Validate(partialDate, "31/02/2024").HasError);
+            Assert.False(ModuleFixture.InCommaCulture(() => Validate(partialDate, "5/3/2024")).HasError);
             Assert.StartsWith("This value cannot be submitted from this Form.", Validate(calculated, "12").ErrorText);
             Assert.False(Validate(new WidgetValidatorLength(3), "abc").HasError);
             Assert.Equal("The value exceeds maximum allowed length", Validate(new WidgetValidatorLength(3), "abcd").ErrorText);

@@ -61,7 +61,9 @@ namespace JalleTro.Tests
         [Fact]
         public void StartCaseAnswersNavigationOfEveryLifeInCaseLanguage()
         {
-            m.StartWithRulebase();
+            // The bootstrap form asks for at least two lives, and the case has two.
+            m.StartWithRulebase(rulebase => rulebase.SelectToken("$..childDefinitions[?(@.uuid=='bf-life-lives')]")["properties"] =
+                new JArray(new JObject { ["name"] = "MIN_VALUE", ["type"] = "ABSOLUTE", ["value"] = 2 }));
             var caseId = Guid.NewGuid().ToString();
 
             var form = m.Call("startCase", Bootstrap(2), caseId, "de")["Data"];
@@ -70,6 +72,28 @@ namespace JalleTro.Tests
             Assert.Equal(new[] { 0, 1 }, form["LifeList"].Select(l => (int)l["LifeIndex"]));
             Assert.Equal("Gesundheit und Lebensstil", (string)form["LifeList"][1]["NavigationModel"]["NavigationList"][0]["Title"]);
             Assert.Equal("de", (string)m.Call("getCases")["Data"].Single(c => (string)c["Uuid"] == caseId)["Language"]);
+        }
+
+        [Fact]
+        public void StartCaseReadsDecimalsWithAPointInAnyCulture()
+        {
+            m.StartWithRulebase(rulebase =>
+            {
+                var attributes = (JArray)rulebase.SelectToken("$..entityDefinitions[?(@.uuid=='ent-life')].attributeDefinitions");
+                attributes.Add(new JObject { ["uuid"] = "attr-life-height", ["name"] = "height", ["attributeType"] = "DECIMAL" });
+                attributes.Add(new JObject { ["uuid"] = "attr-life-weight", ["name"] = "weight", ["attributeType"] = "DECIMAL" });
+            });
+            var bootstrap = JObject.Parse(ModuleFixture.Data("bootstrap.json"));
+            ((JArray)bootstrap["attributes"]).Add(new JObject { ["attribute"] = "case.life[0].height", ["valueAsString"] = "1.5" });
+            ((JArray)bootstrap["attributes"]).Add(new JObject { ["attribute"] = "case.life[0].weight", ["value"] = new JObject { ["decimalValue"] = 72.5 } });
+            var caseId = Guid.NewGuid().ToString();
+
+            Assert.True((bool)ModuleFixture.InCommaCulture(() => m.Call("startCase", bootstrap.ToString(), caseId, "en"))["Success"]);
+
+            var life = JObject.Parse((string)m.Call("getCaseDataModel", caseId)["Data"])["childEntities"][0]["repeatingInstances"][0];
+            decimal Value(string name) => (decimal)life["attributes"].Single(a => (string)a["name"] == name)["value"];
+            Assert.Equal(1.5m, Value("height"));
+            Assert.Equal(72.5m, Value("weight"));
         }
 
         [Fact]

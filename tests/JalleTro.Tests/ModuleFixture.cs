@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Android.App;
 using JalleTro.Api.Android;
@@ -41,11 +42,38 @@ namespace JalleTro.Tests
             return JObject.Parse(Caller.Call(name, json));
         }
 
-        /// <summary>Starts the module (a repeated startup changes nothing) and syncs the test rulebase.</summary>
-        public void StartWithRulebase()
+        /// <summary>
+        /// Starts the module (a repeated startup changes nothing) and syncs the test rulebase, after
+        /// the given change to it.
+        /// </summary>
+        public void StartWithRulebase(Action<JObject> change = null)
         {
             Assert.True((bool)Call("startup", StartupJson)["Success"]);
-            Assert.True((bool)Call("syncJson", Data("rulebase.json"))["Success"]);
+            var rulebase = JObject.Parse(Data("rulebase.json"));
+            change?.Invoke(rulebase);
+            Assert.True((bool)Call("syncJson", rulebase.ToString())["Success"]);
+        }
+
+        /// <summary>
+        /// Runs the action under a culture that writes dates with dots and numbers with a decimal
+        /// comma, as many devices do.
+        /// </summary>
+        public static T InCommaCulture<T>(Func<T> action)
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.DateSeparator = ".";
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            culture.NumberFormat.NumberGroupSeparator = ".";
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                return action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         public static string Data(string file) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", file));
