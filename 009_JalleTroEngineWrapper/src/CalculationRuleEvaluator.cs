@@ -118,7 +118,7 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         private void ProcessLifeQueue(CaseModel caseModel, int lifeIndex, SyncResult rulebase, int iterationCount = 0)
         {
-            if (iterationCount > 50)
+            if (iterationCount > EnvironmentConstants.CALCULATION_DEEPNESS)
             {
                 return;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common.Core;
+using JalleTro.Engine.Interface;
 
 namespace JalleTro.Engine.Wrapper
 {
@@ -701,7 +702,7 @@ namespace JalleTro.Engine.Wrapper
                         if (!forVisibility)
                         {
                             // this number torches the ddf for any future processing in the lifetime of the case.
-                            visitedDDF.DrilldownIndex = -999;
+                            visitedDDF.DrilldownIndex = EnvironmentConstants.UNUSED_DRILLDOWN_INDEX;
                         }
                     }
                 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Core;
 using JalleTro.Engine.Wrapper.Property;
+using JalleTro.Engine.Interface;
 
 #endregion
 
@@ -218,7 +219,7 @@ namespace JalleTro.Engine.Wrapper
 			// With a repeating index of -999 the first match is taken, so duplicates are
 			// tolerated; any other index throws InvalidOperationException when more than one
 			// drilldown form matches.
-			return repeatingIndex == -999 ? result.FirstOrDefault() : result.SingleOrDefault();
+			return repeatingIndex == EnvironmentConstants.UNUSED_DRILLDOWN_INDEX ? result.FirstOrDefault() : result.SingleOrDefault();
 		}
 
 		public static IList<FormNavigationElementDrilldownModel> GetFormModelsDDFByUuid(
@@ -375,7 +376,7 @@ namespace JalleTro.Engine.Wrapper
 
 			// With a repeating index of -999 the first match is taken; any other index throws when
 			// more than one drilldown navigation entry matches.
-			return repeatingIndex == -999 ? result.FirstOrDefault() : result.SingleOrDefault();
+			return repeatingIndex == EnvironmentConstants.UNUSED_DRILLDOWN_INDEX ? result.FirstOrDefault() : result.SingleOrDefault();
 		}
 
 		public static NavigationElementModel GetNavigationModelByForm(

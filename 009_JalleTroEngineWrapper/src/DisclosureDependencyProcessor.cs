@@ -586,7 +586,7 @@ namespace JalleTro.Engine.Wrapper
             
             // The first drilldown form containing any of the DDL source questions decides which
             // source is removed; null when none match or either list is empty.
-            IList<FormNavigationElementDrilldownModel> ddfs = caseModel.GetFormModelDDFsByIndex(lifeIndex, -999);
+            IList<FormNavigationElementDrilldownModel> ddfs = caseModel.GetFormModelDDFsByIndex(lifeIndex, EnvironmentConstants.UNUSED_DRILLDOWN_INDEX);
             if(ddfs.Any() && questionUuids.Any()){
                 foreach (var ddf in ddfs)
                 {

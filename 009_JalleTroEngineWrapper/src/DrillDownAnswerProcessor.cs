@@ -751,10 +751,10 @@ namespace JalleTro.Engine.Wrapper
             var navigationModel = caseModel.NavigationModels.Single(n => n.LifeIndex == lifeIndex);
 
             //// Remove temporal navigations of entities that were removed
-            ((List<NavigationElementModel>)navigationModel.NavigationModel.NavigationList).RemoveAll(l => l.Type == NavigationElementModelType.Drilldown && l.Index == -999);
+            ((List<NavigationElementModel>)navigationModel.NavigationModel.NavigationList).RemoveAll(l => l.Type == NavigationElementModelType.Drilldown && l.Index == EnvironmentConstants.UNUSED_DRILLDOWN_INDEX);
 
             var formNavigation = caseModel.FormModels.Single(n => n.LifeIndex == lifeIndex);
-            ((List<FormNavigationElementModel>)formNavigation.FormElementNavigation).RemoveAll(l => l.Type == NavigationElementModelType.Drilldown && ((FormNavigationElementDrilldownModel)l).DrilldownIndex == -999);
+            ((List<FormNavigationElementModel>)formNavigation.FormElementNavigation).RemoveAll(l => l.Type == NavigationElementModelType.Drilldown && ((FormNavigationElementDrilldownModel)l).DrilldownIndex == EnvironmentConstants.UNUSED_DRILLDOWN_INDEX);
         }
 
         /// <summary>

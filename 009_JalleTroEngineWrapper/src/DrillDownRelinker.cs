@@ -122,7 +122,7 @@ namespace JalleTro.Engine.Wrapper
             ddfForm.IsVisible = false;
             // -999 marks the form as linked to no record; the same sentinel is used by every
             // detach path in this class.
-            ddfForm.DrilldownIndex = -999;
+            ddfForm.DrilldownIndex = EnvironmentConstants.UNUSED_DRILLDOWN_INDEX;
             ddfForm.ActivationQuestionSource = null;
         }
 
@@ -161,7 +161,7 @@ namespace JalleTro.Engine.Wrapper
                     else if (ddfForm != null & instanceWillBeRemoved)
                     {
                         ddfForm.IsVisible = false;
-                        ddfForm.DrilldownIndex = -999;
+                        ddfForm.DrilldownIndex = EnvironmentConstants.UNUSED_DRILLDOWN_INDEX;
                         ddfForm.ActivationQuestionSource = null;
                     }
                 }
@@ -207,7 +207,7 @@ namespace JalleTro.Engine.Wrapper
                     if (ddfForm != null)
                     {
                         ddfForm.IsVisible = false;
-                        ddfForm.DrilldownIndex = -999;
+                        ddfForm.DrilldownIndex = EnvironmentConstants.UNUSED_DRILLDOWN_INDEX;
                         ddfForm.ActivationQuestionSource = null;
                     }
                 }

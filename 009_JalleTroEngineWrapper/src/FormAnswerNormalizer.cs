@@ -5,6 +5,7 @@ using Common.Core;
 using Common.Core.Logging;
 using JalleTro.Engine;
 using JalleTro.Exceptions;
+using JalleTro.Engine.Interface;
 
 namespace JalleTro.Engine.Wrapper
 {
@@ -162,11 +163,11 @@ namespace JalleTro.Engine.Wrapper
                 // Last year is taken as its last day, and any other year as 30 June.
                 if (year == DateTime.Now.Year - 1)
                 {
-                    return new DateTime(year, 12, 31);
+                    return new DateTime(year, RulebaseDateConstants.DEFAULT_PREVIOUS_YEAR_MONTH, RulebaseDateConstants.DEFAULT_PREVIOUS_YEAR_DAY);
                 }
                 else
                 {
-                    return new DateTime(year, 06, 30);
+                    return new DateTime(year, RulebaseDateConstants.DEFAULT_YEAR_MONTH, RulebaseDateConstants.DEFAULT_YEAR_DAY);
                 }
             }
             else if (parsedComponents.Count() == 2)
@@ -178,7 +179,7 @@ namespace JalleTro.Engine.Wrapper
                     return DateTime.Now;
                 }
                 
-                return new DateTime(parsedComponents[1], parsedComponents[0], 15);
+                return new DateTime(parsedComponents[1], parsedComponents[0], RulebaseDateConstants.DEFAULT_MONTH_DAY);
             }
             else
             {

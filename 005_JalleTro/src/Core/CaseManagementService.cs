@@ -206,8 +206,8 @@ namespace JalleTro.Core
         public void SetCaseStatus(string caseUuid, string caseStatus, string userData)
         {
             // Status is limited to 100 characters and user data to 102400 characters.
-            InputLimitValidator.CheckInputLength(caseStatus, 100L, "Case status");
-            InputLimitValidator.CheckInputLength(userData, 102400L, "User data");
+            InputLimitValidator.CheckInputLength(caseStatus, InputLimitationCostants.CASE_STATUS_LENGTH_MAX, "Case status");
+            InputLimitValidator.CheckInputLength(userData, InputLimitationCostants.USER_DATA_LENGTH_MAX, "User data");
 
             var caseModel = this.caseContext.GetCase(caseUuid);
 
@@ -230,7 +230,7 @@ namespace JalleTro.Core
 
         public void SetUserData(string caseUuid, string userData)
         {
-            InputLimitValidator.CheckInputLength(userData, 102400L, "User data");
+            InputLimitValidator.CheckInputLength(userData, InputLimitationCostants.USER_DATA_LENGTH_MAX, "User data");
 
             var caseModel = this.caseContext.GetCase(caseUuid);
 
@@ -490,7 +490,7 @@ namespace JalleTro.Core
 
             // Case ids are limited to 100 characters; a duplicate id throws rather than
             // overwriting an existing case.
-            InputLimitValidator.CheckInputLength(caseUuid, 100L, "Case Id");
+            InputLimitValidator.CheckInputLength(caseUuid, InputLimitationCostants.CASE_ID_LENGTH_MAX, "Case Id");
 
             if (caseService.CaseWithUuidExists(caseUuid))
             {

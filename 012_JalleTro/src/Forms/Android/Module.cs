@@ -11,6 +11,7 @@ using JalleTro.Services;
 using Common.Core.Extensions;
 using Common.Core;
 using Cryoprison;
+using JalleTro.Engine.Interface;
 
 namespace JalleTro.Forms.Android
 {
@@ -69,7 +70,7 @@ namespace JalleTro.Forms.Android
             var validPath = GetValidatedPath(path);
             if (!string.IsNullOrEmpty(validPath))
             {
-                InputLimitValidator.CheckInputLength(new FileInfo(validPath).Length, 104857600L, "Rulebase");
+                InputLimitValidator.CheckInputLength(new FileInfo(validPath).Length, InputLimitationCostants.RULEBASE_FILE_LENGTH_BYTES_MAX, "Rulebase");
 
                 // The hash is taken from the file path, separately from the reader that is
                 // returned.
@@ -91,7 +92,7 @@ namespace JalleTro.Forms.Android
                 memoryStream.Position = 0;
 
                 var streamReader = new StreamReader(memoryStream);
-                InputLimitValidator.CheckInputLength(streamReader, 104857600L, "Rulebase");
+                InputLimitValidator.CheckInputLength(streamReader, InputLimitationCostants.RULEBASE_STREAM_LENGTH_MAX, "Rulebase");
                 return (streamHash, streamReader);
             }
 
@@ -110,7 +111,7 @@ namespace JalleTro.Forms.Android
                 var streamHash = memoryStream.GetMD5HashFromStream();
                 memoryStream.Position = 0;
                 var streamReader = new StreamReader(memoryStream);
-                InputLimitValidator.CheckInputLength(streamReader, 104857600L, "Rulebase");
+                InputLimitValidator.CheckInputLength(streamReader, InputLimitationCostants.RULEBASE_STREAM_LENGTH_MAX, "Rulebase");
                 return (streamHash, streamReader);
             }
 
