@@ -626,11 +626,11 @@ namespace JalleTro.Engine.Wrapper
             {
                 // CUSTOM CASE WHERE USER CAN SELECT A LIFE
                 var referenceData = new List<HostReferenceDataDefinition>();
-                var lifesEntity = caseModel.DataModel.GetEntityWithName("life") as DataEntityContainer;
+                var lifeContainer = caseModel.DataModel.GetEntityWithName("life") as DataEntityContainer;
                 // A case without a "life" container gives an empty list, not null.
-                if (lifesEntity != null)
+                if (lifeContainer != null)
                 {
-                    foreach (DataEntity lifeEntity in lifesEntity.RepeatingInstances)
+                    foreach (DataEntity lifeEntity in lifeContainer.RepeatingInstances)
                     {
                         var lifeSelectionReference = new HostReferenceDataDefinition
                                                          {

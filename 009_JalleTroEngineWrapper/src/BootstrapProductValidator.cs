@@ -13,9 +13,9 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         public void Validate(CaseModel caseModel, SyncResult rulebase)
         {
-            var owners = caseModel.DataModel.GetLives();
+            var lives = caseModel.DataModel.GetLives();
 
-            foreach (DataEntity lifeElement in owners)
+            foreach (DataEntity lifeElement in lives)
             {
                 DataEntityContainer products = lifeElement.GetEntityWithName("product") as DataEntityContainer;
 
@@ -49,11 +49,11 @@ namespace JalleTro.Engine.Wrapper
                         $"Product validation failed: cannot have life role '{lifeRole}' for product type '{productType}'") { Parameters = new[] { lifeRole, productType } };
                 }
 
-                DataEntityContainer benefitses = product.GetEntityWithName("benefit") as DataEntityContainer;
+                DataEntityContainer benefitContainer = product.GetEntityWithName("benefit") as DataEntityContainer;
 
-                foreach (DataEntity benefits in benefitses.RepeatingInstances)
+                foreach (DataEntity benefit in benefitContainer.RepeatingInstances)
                 {
-                    ValidateBenefitsForLifeRoleAndProduct(productLife, benefits, lifeRole, productType);
+                    ValidateBenefitsForLifeRoleAndProduct(productLife, benefit, lifeRole, productType);
                 }
             }
         }

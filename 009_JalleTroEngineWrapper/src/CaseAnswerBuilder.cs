@@ -169,11 +169,11 @@ namespace JalleTro.Engine.Wrapper
         {
           answerModel.Type = FormAnswerType.Container;
           answerModel.ChildElements = new List<FormAnswerModel>();
-          foreach (var instanceVoid in inlineContainerFormElement.InlineInstances)
+          foreach (var inlineInstanceIndex in inlineContainerFormElement.InlineInstances)
           {
             // Inline instances are resolved through the case by classifier, and their own form
             // definition is used for the children instead of the outer one.
-            var instance = caseModel.GetFormModelDDFByClassifier(lifeIndex, instanceVoid, inlineContainerFormElement.ClassifierTypeUuid);
+            var instance = caseModel.GetFormModelDDFByClassifier(lifeIndex, inlineInstanceIndex, inlineContainerFormElement.ClassifierTypeUuid);
             if (!instance.IsVisible)
             {
               continue;

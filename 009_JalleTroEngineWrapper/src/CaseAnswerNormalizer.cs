@@ -25,8 +25,8 @@ namespace JalleTro.Engine.Wrapper
                     return currentAnswer.ParseDateWithDefaultFormats();
                 case AttributeDataType.Integer:
 
-                    if (long.TryParse(currentAnswer, out long long_tmp))
-                        return long_tmp;
+                    if (long.TryParse(currentAnswer, out long longValue))
+                        return longValue;
                     // An unparsable number clears the stored answer, so the model does not keep
                     // text that cannot be evaluated.
                     if (answerModel != null) answerModel.Answer = "";
@@ -103,15 +103,15 @@ namespace JalleTro.Engine.Wrapper
 
             try
             {
-                var pprop = questionDefinition?.Properties?.SingleOrDefault(i => i.Name == FormElementPropertyName.PostProcessor);
-                var format = pprop == null ? rulebase.GetDefaultStringPropertyValueForName(formatType)
-                                           : ((FormElementAbsolutePropertyModel)pprop).Value.ToString();
+                var postProcessorProperty = questionDefinition?.Properties?.SingleOrDefault(i => i.Name == FormElementPropertyName.PostProcessor);
+                var format = postProcessorProperty == null ? rulebase.GetDefaultStringPropertyValueForName(formatType)
+                                           : ((FormElementAbsolutePropertyModel)postProcessorProperty).Value.ToString();
                 var parts = Part.parse(format);
                 // The number of '/' parts picks the format: one part gives the year fragment only,
                 // two give year and month, and more give the full format. Split never returns zero
                 // elements, so the case 0 branch is never reached.
-                var sparts = answer?.Split('/').Length;
-                switch (sparts)
+                var partCount = answer?.Split('/').Length;
+                switch (partCount)
                 {
                     case 0: return "";
                     case 1:

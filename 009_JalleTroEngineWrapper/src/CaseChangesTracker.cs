@@ -118,7 +118,7 @@ namespace JalleTro.Engine.Wrapper
         private void HandleDrilldownChanges()
         {
             // Live references are used here so that changes go to the case model itself.
-            var newSate = GetCurrentDrilldownState(true);
+            var newState = GetCurrentDrilldownState(true);
             var currentProcessQuestionModel = answersContext.Answers.First();
             var currentCaseModel = answersContext.CaseModel;
             var currentRulebase = answersContext.Rulebase as SyncResult;
@@ -130,7 +130,7 @@ namespace JalleTro.Engine.Wrapper
 
             // First - find DDFs that are no longer activated
             var deactivatedDDFs = initialDdfFormList.Where(oldDDF =>
-                !newSate.Any(newDdf => IsDrilldownStateSame(oldDDF, newDdf))
+                !newState.Any(newDdf => IsDrilldownStateSame(oldDDF, newDdf))
             ).ToList();
 
             foreach (var deactivatedDDF in deactivatedDDFs)
@@ -170,7 +170,7 @@ namespace JalleTro.Engine.Wrapper
             }
 
             // Deferred query: it is evaluated again by Count() in the debug log at the end.
-            var activatedDDFs = newSate.Where(newDDF =>
+            var activatedDDFs = newState.Where(newDDF =>
                 !initialDdfFormList.Any(oldDDF => IsDrilldownStateSame(oldDDF, newDDF)));
 
             foreach (var activatedDDF in activatedDDFs)
@@ -211,7 +211,7 @@ namespace JalleTro.Engine.Wrapper
             }
 
             // Now - find still active DDFs that had visibility changes
-            var visibilityChangedDDFs = newSate.Where((newDDF =>
+            var visibilityChangedDDFs = newState.Where((newDDF =>
                 initialDdfFormList.Any(oldDDF =>
                     // Drilldown Form is considered same in case Definition Uuid and Index are the same.
                     IsDrilldownStateSame(newDDF, oldDDF) &&

@@ -170,17 +170,17 @@ namespace JalleTro.Engine.Wrapper
 
             foreach (BenefitConditionModel condition in conditionsByProductBenefits)
             {
-                bool retL0 = true;
+                bool groupResult = true;
 
                 foreach (ConditionalObjectModel conditionalObject in condition.Conditions)
                 {
                     // All conditional objects of one benefit condition are ANDed, and separate
                     // benefit conditions are ORed. A benefit condition with an empty Conditions
                     // list counts as true.
-                    retL0 = retL0 && this.EvaluateCondition(conditionalObject);
+                    groupResult = groupResult && this.EvaluateCondition(conditionalObject);
                 }
 
-                ret = ret || retL0;
+                ret = ret || groupResult;
             }
 
             return ret;

@@ -83,14 +83,14 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         public void ProcessFormElementsDdfCallback(FormNavigationElementDrilldownModel ddfModel, ProcessQuestionModel answer)
         {
-            var sm = (SyncResult) answersContext.Rulebase;
+            var rulebase = (SyncResult) answersContext.Rulebase;
             var caseModel = answersContext.CaseModel;
             var lifeIndex = answersContext.LifeIndex;
 
-            var formDefinition = sm.GetFormDefinitionByUuid(ddfModel.Uuid);
+            var formDefinition = rulebase.GetFormDefinitionByUuid(ddfModel.Uuid);
             // The navigation locator is built as "uuid[index]" so that the root entity of this
             // exact drill-down instance is resolved.
-            var ddfRootEntity = CaseDataModelRootExtensions.GetRootDataEntity("", ddfModel.Uuid + "[" + ddfModel.DrilldownIndex + "]", caseModel, lifeIndex, sm, formDefinition, false, null, null);
+            var ddfRootEntity = CaseDataModelRootExtensions.GetRootDataEntity("", ddfModel.Uuid + "[" + ddfModel.DrilldownIndex + "]", caseModel, lifeIndex, rulebase, formDefinition, false, null, null);
 
             // The placeholder decides whether the drill-down is shown inline. A non-empty
             // InlineLocator switches the walk below to the inline locator form and stops it from
@@ -100,11 +100,11 @@ namespace JalleTro.Engine.Wrapper
                 answer.Locator,
                 caseModel,
                 lifeIndex,
-                sm,
+                rulebase,
                 false,
                 null);
 
-            ProcessFormElementsWithValidation(answer, formDefinition, sm, ddfModel.FormElements, caseModel, lifeIndex, ddfRootEntity, placeholderModel.InlineLocator);
+            ProcessFormElementsWithValidation(answer, formDefinition, rulebase, ddfModel.FormElements, caseModel, lifeIndex, ddfRootEntity, placeholderModel.InlineLocator);
         }
         #endregion
 
@@ -397,14 +397,14 @@ namespace JalleTro.Engine.Wrapper
         /// </summary>
         public void ProcessAnswerValidationCallback(ProcessValidationSectionModel answerValidation, ProcessQuestionModel answer)
         {
-            var sm = answersContext.Rulebase as SyncResult;
+            var rulebase = answersContext.Rulebase as SyncResult;
             
-            var baseFormDefinition = sm.GetFormDefinitionByUuid(answersContext.NavigationUuid);
+            var baseFormDefinition = rulebase.GetFormDefinitionByUuid(answersContext.NavigationUuid);
             
             answerValidation.InlineLocator = DefinitionModelLocatorResolver.GetInlineFormLocatorPart(baseFormDefinition, answerValidation.Locator);
             var isInlineFlow = !string.IsNullOrEmpty(answerValidation.InlineLocator);
             answerValidation.NavigationLocator = isInlineFlow ? answerValidation.GetInlineUuid() : answer.NavigationUuid;
-            var formDefinition = sm.GetFormDefinitionByUuid(answerValidation.NavigationLocator);
+            var formDefinition = rulebase.GetFormDefinitionByUuid(answerValidation.NavigationLocator);
 
             // The cast assumes that the locator resolves to a question. A null result would fail
             // at the next line.
@@ -415,11 +415,11 @@ namespace JalleTro.Engine.Wrapper
 
             // The boolean argument passed as true differs from the other GetRootDataEntity calls
             // here. RepeatableIndex.Value is then read without a null check.
-            DataEntity rootEntity = CaseDataModelRootExtensions.GetRootDataEntity(isInlineFlow ? answerValidation.QuestionUuid : answerValidation.Locator, isInlineFlow ? answerValidation.InlineLocator : answer.NavigationLocator, answersContext.CaseModel, answersContext.LifeIndex, sm, formDefinition, true, ruleEvaluator.AddChangedEntityToQueue, null);
+            DataEntity rootEntity = CaseDataModelRootExtensions.GetRootDataEntity(isInlineFlow ? answerValidation.QuestionUuid : answerValidation.Locator, isInlineFlow ? answerValidation.InlineLocator : answer.NavigationLocator, answersContext.CaseModel, answersContext.LifeIndex, rulebase, formDefinition, true, ruleEvaluator.AddChangedEntityToQueue, null);
             answerValidation.RepeatingIndex = rootEntity.RepeatableIndex.Value;
             
             bool hasPrefillAnswer = !question.IsVisible || !string.IsNullOrEmpty(question.Answer);
-            ProcessQuestion(formDefinition, sm, answersContext.CaseModel, answersContext.LifeIndex, question, rootEntity, hasPrefillAnswer);
+            ProcessQuestion(formDefinition, rulebase, answersContext.CaseModel, answersContext.LifeIndex, question, rootEntity, hasPrefillAnswer);
         }
 
        
@@ -649,11 +649,11 @@ namespace JalleTro.Engine.Wrapper
 
                 if (rootEntity != null)
                 {
-                    var life2 = caseModel.DataModel.GetLife(lifeIndex);
-                    var meOtherEntity = life2.GetEntityWithUuid(rootEntity.DefinitionUuid) as DataEntityContainer;
+                    var currentLife = caseModel.DataModel.GetLife(lifeIndex);
+                    var lifeContainer = currentLife.GetEntityWithUuid(rootEntity.DefinitionUuid) as DataEntityContainer;
                     // The entity found by locator is redundant after linking, so it is removed.
                     // This assumes that its definition resolves to a container.
-                    meOtherEntity.RepeatingInstances.Remove(rootEntity);
+                    lifeContainer.RepeatingInstances.Remove(rootEntity);
                 }
             }
         }

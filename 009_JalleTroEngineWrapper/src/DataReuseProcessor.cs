@@ -111,14 +111,14 @@ namespace JalleTro.Engine.Wrapper
                 var formNavigationElementModel = caseModel.GetFormModelElementForNavigationLocator(lifeIndex, answer.InlineLocator);
                 // Takes the part of the parent locator after the inline locator; when nothing is
                 // left, the parent is the inline form itself.
-                var eltLoc = parentLocator.Substring(parentLocator.IndexOf(answer.InlineLocator, StringComparison.Ordinal) + answer.InlineLocator.Length);
-                if (string.IsNullOrEmpty(eltLoc))
+                var elementLocator = parentLocator.Substring(parentLocator.IndexOf(answer.InlineLocator, StringComparison.Ordinal) + answer.InlineLocator.Length);
+                if (string.IsNullOrEmpty(elementLocator))
                 {
                     parentFormList = formNavigationElementModel.FormElements;
                 }
                 else
                 {
-                    locatorForParentElement = formNavigationElementModel.GetElementForLocator(eltLoc);
+                    locatorForParentElement = formNavigationElementModel.GetElementForLocator(elementLocator);
                 }
             }
 

@@ -360,8 +360,8 @@ namespace JalleTro.Engine.Wrapper
             {
                 // Throws NullReferenceException if the form or the main-section definition cannot
                 // be found for the attribute.
-                var cuationQuestion = rulebase.GetFormDefinitionByUuid(answer.NavigationUuid).MainSection.GetDefinitionByAttributeUuid(attribute.DefinitionUuid);
-                answerUuid = cuationQuestion.Uuid;
+                var questionDefinition = rulebase.GetFormDefinitionByUuid(answer.NavigationUuid).MainSection.GetDefinitionByAttributeUuid(attribute.DefinitionUuid);
+                answerUuid = questionDefinition.Uuid;
                 // For example, locator "L" with question uuid "Q" becomes "L.Q".
                 answerLocator = string.Format("{0}.{1}", answerLocator, answerUuid);
             }

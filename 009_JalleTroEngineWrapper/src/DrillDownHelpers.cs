@@ -220,12 +220,12 @@ namespace JalleTro.Engine.Wrapper
                 // before the first sibling with a higher index, or after the last sibling.
                 if (form.MainSection.IsDefinitonInsideRepeater(ddfModel.ActivationQuestionSource) == true)
                 {
-                    var gDDFOrder = ddfs.OrderBy(d => d.DrilldownIndex).FirstOrDefault(i => i.DrilldownIndex > ddfModel.DrilldownIndex);
-                    if (gDDFOrder == null)
+                    var nextDdf = ddfs.OrderBy(d => d.DrilldownIndex).FirstOrDefault(i => i.DrilldownIndex > ddfModel.DrilldownIndex);
+                    if (nextDdf == null)
                     {
                         return allInlineDDFByUuid.IndexOf(ddfs.Last())+1;
                     }
-                    return allInlineDDFByUuid.IndexOf(gDDFOrder);
+                    return allInlineDDFByUuid.IndexOf(nextDdf);
                 }
                 //Getting reference data index by its DDF value starting from the activation source and then being able to compare indexes to define a position
                 var listOfValue = ddfs.Union(new List<FormNavigationElementDrilldownModel>{ddfModel})

@@ -291,10 +291,10 @@ namespace JalleTro.Engine.Wrapper
                     var nonParentAttributes = entity.Attributes.Where(a => !parentEntityDefinition.AttributeDefinitions.Any(pa => pa.Uuid.Equals(a.DefinitionUuid))
                                                                            && (parentDrilldownDefinition == null || !parentDrilldownDefinition.AttributeDefinitions.Any(pd => pd.Uuid.Equals(a.DefinitionUuid))));
 
-                    DataEntity entityDdfDotNew = DrilldownSingleDecisionHandler.GetEntityForSingleDecision(entity, caseModel, lifeIndex, rulebase, null, currentClassifierForm);
-                    if (entityDdfDotNew != null)
+                    DataEntity singleDecisionEntity = DrilldownSingleDecisionHandler.GetEntityForSingleDecision(entity, caseModel, lifeIndex, rulebase, null, currentClassifierForm);
+                    if (singleDecisionEntity != null)
                     {
-                        DrilldownSingleDecisionHandler.HandleReplacementWithSingleDecision(entityDdfDotNew, currentClassifierForm, nonParentAttributes);
+                        DrilldownSingleDecisionHandler.HandleReplacementWithSingleDecision(singleDecisionEntity, currentClassifierForm, nonParentAttributes);
                     }
                     else
                     {

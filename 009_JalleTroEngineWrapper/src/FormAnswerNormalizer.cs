@@ -39,13 +39,13 @@ namespace JalleTro.Engine.Wrapper
                     else
                     {
                         var referenceWithUnrecognized = rulebase.GetReferenceModelForAttribute(attributeDefinition);
-                        var excpNoUnrecognized =
+                        var missingUnrecognizedException =
                             new MissingRuleBaseItemException(CIAExceptionCode.RULEBASE_MISSING_ITEM_002_NO_UNRECOGNIZED_VALUE_FOR_REFERENCE,
                                 $"No unrecognized value for reference name {referenceWithUnrecognized?.Name}");
                         // Parameters carries the reference name, which may be null when no
                         // reference model is found.
-                        excpNoUnrecognized.Parameters = new string[] {referenceWithUnrecognized?.Name};
-                        throw excpNoUnrecognized;
+                        missingUnrecognizedException.Parameters = new string[] {referenceWithUnrecognized?.Name};
+                        throw missingUnrecognizedException;
                     }
                 }
             }

@@ -175,10 +175,10 @@ namespace JalleTro.Engine.Wrapper
                 var section = formElement as FormElementSection;
                 if (section != null && section.ChildElements != null)
                 {
-                    var chidLoc = BuildLocatorForFormElementRecursive(targetElement, section.ChildElements);
-                    if (!String.IsNullOrEmpty(chidLoc))
+                    var childLocator = BuildLocatorForFormElementRecursive(targetElement, section.ChildElements);
+                    if (!String.IsNullOrEmpty(childLocator))
                     {
-                        return section.Uuid + @"." + chidLoc;
+                        return section.Uuid + @"." + childLocator;
                     }
                 }
 

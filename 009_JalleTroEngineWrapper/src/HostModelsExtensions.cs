@@ -49,11 +49,11 @@ namespace JalleTro.Engine.Wrapper
 
                 if (formSection != null)
                 {
-                    HostBaseElementDefinition founElem = GetElementRecursive(formSection.ChildElements, uuid);
+                    HostBaseElementDefinition foundElement = GetElementRecursive(formSection.ChildElements, uuid);
 
-                    if (founElem != null)
+                    if (foundElement != null)
                     {
-                        return founElem;
+                        return foundElement;
                     }
                 }
             }

@@ -100,14 +100,14 @@ namespace JalleTro.Engine.Wrapper
     private IList<string> BuildListWithDictionaryEntityUuids(IRulebaseSyncResult syncResult)
     {
       // The sync result must be a SyncResult; any other implementation arrives here as null.
-      var dEntityUuids = (syncResult as SyncResult)
+      var dictionaryEntityUuids = (syncResult as SyncResult)
         .GetRootDataModel()
         .EntityDefinitions
         .Where(e => e.Dictionary)
         .Select(e => e.Uuid)
         .ToList();
 
-      return dEntityUuids;
+      return dictionaryEntityUuids;
     }
 
     private SubmissionDataPackage GetSubmissionDataPackage(CaseModel caseModel, IRulebaseSyncResult syncResult, bool shouldIncludeUuid)

@@ -86,9 +86,9 @@ namespace JalleTro.Core
         /// </summary>
         private class Wrapper : IDataChank
         {
-            public Wrapper(IDataChank chank, Func<int, byte[]> f)
+            public Wrapper(IDataChank chank, Func<int, byte[]> loadBlob)
             {
-                this.f = f;
+                this.loadBlob = loadBlob;
 
                 this.Position = chank.Position;
                 this.Size = chank.Size;
@@ -100,8 +100,8 @@ namespace JalleTro.Core
 
             private byte[] blob;
 
-            private readonly Func<int, byte[]> f;
-            public byte[] Blob => this.blob ?? (this.blob = this.f(this.Id));
+            private readonly Func<int, byte[]> loadBlob;
+            public byte[] Blob => this.blob ?? (this.blob = this.loadBlob(this.Id));
 
             public int Id { get; private set; }
 
@@ -117,10 +117,10 @@ namespace JalleTro.Core
             /// </summary>
             public bool IsInRange(int position, int size)
             {
-                var othernext = position + size;
-                var othercurr = position;
+                var otherEnd = position + size;
+                var otherStart = position;
 
-                if (this.Position < othernext && this.NextPosition > othercurr) return true;
+                if (this.Position < otherEnd && this.NextPosition > otherStart) return true;
 
                 // Each miss counts toward dropping the cached bytes, so parts no longer being read
                 // do not keep their blob in memory.

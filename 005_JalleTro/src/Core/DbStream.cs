@@ -84,26 +84,26 @@ namespace JalleTro.Core
 
             var remainder = count;
             // from
-            var boffset = 0;
+            var bufferOffset = 0;
 
             foreach (var item in rows)
             {
-                var soffset = 0;
+                var sourceOffset = 0;
                 // The first row may start before Position, so copying begins partway into its
                 // blob.
                 if (item.Position < Position)
                 {
-                    soffset = (int)Position - item.Position;
+                    sourceOffset = (int)Position - item.Position;
                 }
 
                 // Copying stops once count bytes are filled, even if more rows were returned.
-                var l = Math.Min(remainder, item.Size - soffset);
-                Array.Copy(item.Blob, soffset, buffer, offset + boffset, l);
-                boffset = boffset + l;
-                remainder = remainder - l;
-                Position = Position + l;
+                var copyLength = Math.Min(remainder, item.Size - sourceOffset);
+                Array.Copy(item.Blob, sourceOffset, buffer, offset + bufferOffset, copyLength);
+                bufferOffset = bufferOffset + copyLength;
+                remainder = remainder - copyLength;
+                Position = Position + copyLength;
             }
-            return boffset;
+            return bufferOffset;
         }
 
         public override long Seek(long offset, SeekOrigin origin)

@@ -88,19 +88,19 @@ namespace JalleTro.Core
         /// </summary>
         public bool IsSoftwareInfoChanged(SoftwareInfoEntity newInfo)
         {
-            var lattestInfo = this.GetLatestSoftwareInfo();
+            var latestInfo = this.GetLatestSoftwareInfo();
 
-            if (lattestInfo == null) return true;
+            if (latestInfo == null) return true;
 
             // Compares rule set name, version, uuid and hash, API, UI and OS versions; a change in
             // any one counts.
-            return lattestInfo.RulebaseName != newInfo.RulebaseName ||
-                   lattestInfo.RulebaseVersion != newInfo.RulebaseVersion ||
-                   lattestInfo.RulebaseUuid != newInfo.RulebaseUuid ||
-                   lattestInfo.ApiVersion != newInfo.ApiVersion ||
-                   lattestInfo.UiVersion != newInfo.UiVersion ||
-                   lattestInfo.OsVersion != newInfo.OsVersion ||
-                   lattestInfo.RulebaseHash != newInfo.RulebaseHash;
+            return latestInfo.RulebaseName != newInfo.RulebaseName ||
+                   latestInfo.RulebaseVersion != newInfo.RulebaseVersion ||
+                   latestInfo.RulebaseUuid != newInfo.RulebaseUuid ||
+                   latestInfo.ApiVersion != newInfo.ApiVersion ||
+                   latestInfo.UiVersion != newInfo.UiVersion ||
+                   latestInfo.OsVersion != newInfo.OsVersion ||
+                   latestInfo.RulebaseHash != newInfo.RulebaseHash;
         }
 
         public void LogSession(DeviceSessionEntity deviceSessionEntity)

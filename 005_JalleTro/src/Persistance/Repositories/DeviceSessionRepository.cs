@@ -18,8 +18,8 @@ namespace JalleTro.Persistance.Repositories
         /// </summary>
         public void CheckRetentionRecords()
         {
-            var rentention = DateTime.UtcNow.AddDays(-30);
-            UnitOfWork.Delete<DeviceSessionEntity>(s => s.TimeStamp < rentention);
+            var retention = DateTime.UtcNow.AddDays(-30);
+            UnitOfWork.Delete<DeviceSessionEntity>(s => s.TimeStamp < retention);
         }
 
         /// <summary>

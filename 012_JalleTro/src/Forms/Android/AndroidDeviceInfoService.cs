@@ -96,15 +96,15 @@ namespace JalleTro.Forms.Android
 
         private static string CalculateOrientation()
         {
-            var ctx = Application.Context.Resources?.Configuration;
+            var configuration = Application.Context.Resources?.Configuration;
 
-            return ctx?.Orientation.ToString() ?? "Unknown";
+            return configuration?.Orientation.ToString() ?? "Unknown";
         }
 
         private static string CalculateRotation()
         {
-            var ctx = Application.Context.GetSystemService(Context.WindowService)?.JavaCast<IWindowManager>();
-            var orientation = ctx?.DefaultDisplay;
+            var windowManager = Application.Context.GetSystemService(Context.WindowService)?.JavaCast<IWindowManager>();
+            var orientation = windowManager?.DefaultDisplay;
             if (orientation != null)
                 return ResolveRotation(orientation.Rotation);
             else
