@@ -22,7 +22,7 @@ namespace JalleTro.Core
         /// <summary>
         /// This returns the rows that cover count bytes from position, ordered by position.
         /// </summary>
-        public abstract IEnumerable<IDataChank> GetChanks(int position, int count);
+        public abstract IEnumerable<IDataChunk> GetChunks(int position, int count);
 
         public abstract void Write(byte[] blob);
     }

@@ -61,7 +61,7 @@ namespace JalleTro.Core
         /// The part list is loaded once per instance; parts written after the first call are not
         /// seen by this instance.
         /// </summary>
-        public override IEnumerable<IDataChank> GetChanks(int position, int count)
+        public override IEnumerable<IDataChunk> GetChunks(int position, int count)
         {
             if (this.parts == null)
                 this.parts = new List<Wrapper>(
@@ -84,15 +84,15 @@ namespace JalleTro.Core
         /// <summary>
         /// Holds a part's position and size and loads its bytes only when Blob is first read.
         /// </summary>
-        private class Wrapper : IDataChank
+        private class Wrapper : IDataChunk
         {
-            public Wrapper(IDataChank chank, Func<int, byte[]> loadBlob)
+            public Wrapper(IDataChunk chunk, Func<int, byte[]> loadBlob)
             {
                 this.loadBlob = loadBlob;
 
-                this.Position = chank.Position;
-                this.Size = chank.Size;
-                this.Id = chank.Id;
+                this.Position = chunk.Position;
+                this.Size = chunk.Size;
+                this.Id = chunk.Id;
                 this.NextPosition = this.Position + this.Size;
             }
 

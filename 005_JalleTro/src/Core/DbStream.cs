@@ -75,7 +75,7 @@ namespace JalleTro.Core
             }
                 
 
-            var rows = adapter.GetChanks((int)Position, count);
+            var rows = adapter.GetChunks((int)Position, count);
 
             if (rows.FirstOrDefault() == null)
             {

@@ -6,7 +6,7 @@ namespace JalleTro.Domain
     /// <summary>
     /// One chunk of a session's stream, with its byte offset and length.
     /// </summary>
-    public class StreamPartEntity : Entity, IDataChank
+    public class StreamPartEntity : Entity, IDataChunk
     {
         /// <summary>
         /// SessionId carries both index attributes because parts are always looked up by session.

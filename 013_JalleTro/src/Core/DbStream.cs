@@ -70,28 +70,28 @@ namespace JalleTro.Core
             {
                 return 0;
             }
-            var chanks = adapter.GetChanks((int)Position, count);
-            if (chanks.FirstOrDefault() == null)
+            var chunks = adapter.GetChunks((int)Position, count);
+            if (chunks.FirstOrDefault() == null)
             {
                 return 0;
             }
 
             var remind = count;
             int shift = 0;
-            foreach (var chank in chanks)
+            foreach (var chunk in chunks)
             {
                 int start = 0;
-                if (chank.Position < Position)
+                if (chunk.Position < Position)
                 {
                     // The first overlapping chunk may begin before the read position, so copying
                     // starts partway into it. Example: a chunk at 1000 with the position at 1200
                     // starts at byte 200.
-                    start = (int)Position - chank.Position;
+                    start = (int)Position - chunk.Position;
                 }
                 // Caps each copy at both what is still requested and what is left in the chunk, so
                 // a read never returns more than count.
-                int copy = Math.Min(remind, chank.Size - start);
-                Array.Copy(chank.Blob, start, buffer, offset + shift, copy);
+                int copy = Math.Min(remind, chunk.Size - start);
+                Array.Copy(chunk.Blob, start, buffer, offset + shift, copy);
                 shift += copy;
                 remind -= copy;
                 Position = Position + copy;

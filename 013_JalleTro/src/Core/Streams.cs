@@ -11,7 +11,7 @@ namespace JalleTro.Core
     {
         public abstract int GetLength();
 
-        public abstract IEnumerable<IDataChank> GetChanks(int position, int count);
+        public abstract IEnumerable<IDataChunk> GetChunks(int position, int count);
 
         public abstract void Write(byte[] blob);
 
@@ -49,7 +49,7 @@ namespace JalleTro.Core
             });
         }
 
-        public override IEnumerable<IDataChank> GetChanks(int position, int count)
+        public override IEnumerable<IDataChunk> GetChunks(int position, int count)
         {
             if (parts == null)
             {
@@ -101,7 +101,7 @@ namespace JalleTro.Core
             repository.Cleanup();
         }
 
-        private class Wrapper : Domain.IDataChank
+        private class Wrapper : Domain.IDataChunk
         {
             private int counter;
 
@@ -126,12 +126,12 @@ namespace JalleTro.Core
 
             private readonly Func<int, byte[]> f;
 
-            public Wrapper(IDataChank chank, Func<int, byte[]> f)
+            public Wrapper(IDataChunk chunk, Func<int, byte[]> f)
             {
                 this.f = f;
-                Position = chank.Position;
-                Size = chank.Size;
-                Id = chank.Id;
+                Position = chunk.Position;
+                Size = chunk.Size;
+                Id = chunk.Id;
                 NextPosition = Position + Size;
             }
 

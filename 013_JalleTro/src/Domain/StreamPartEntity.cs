@@ -3,7 +3,7 @@ using Common.Core.Repositories;
 
 namespace JalleTro.Domain
 {
-    public class StreamPartEntity : Entity, IDataChank
+    public class StreamPartEntity : Entity, IDataChunk
     {
         /// <summary>
         /// Indexed because every part query filters on SessionId.

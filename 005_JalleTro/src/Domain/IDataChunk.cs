@@ -1,13 +1,13 @@
 namespace JalleTro.Domain
 {
     /// <summary>
-    /// A byte block with an id, position and size.
+    /// One piece of a blob, ordered by Position.
     /// </summary>
-    public interface IDataChank
+    public interface IDataChunk
     {
         int Id { get; }
         int Position { get; }
-        int Size { get;  }
+        int Size { get; }
         byte[] Blob { get; }
     }
 }
