@@ -130,22 +130,22 @@ namespace JalleTro.Forms.Android
             // The table query is built up lazily and runs as one SQL statement only when
             // enumerated. The filter is added after the ordering and still applies to the whole
             // statement.
-            var listmyUsers = (conn.Table<TEntity>());
+            var query = (conn.Table<TEntity>());
 
             if (ascending)
             {
-                listmyUsers = (listmyUsers.OrderBy(orderByExpression));
+                query = (query.OrderBy(orderByExpression));
             }
             else
             {
-                listmyUsers = (listmyUsers.OrderByDescending(orderByExpression));
+                query = (query.OrderByDescending(orderByExpression));
             }
             if (filter != null)
             {
-                listmyUsers = (listmyUsers.Where(filter));
+                query = (query.Where(filter));
             }
-            listmyUsers = listmyUsers.Skip(pageIndex * pageCount).Take(pageCount);
-            return listmyUsers;
+            query = query.Skip(pageIndex * pageCount).Take(pageCount);
+            return query;
         }
 
         public void Remove<TEntity>(TEntity item) where TEntity : Entity
@@ -179,13 +179,13 @@ namespace JalleTro.Forms.Android
 
         public IEnumerable<TEntity> Delete<TEntity>(Expression<Func<TEntity, bool>> filter) where TEntity : Entity, new()
         {
-            var ents = new List<TEntity>(this.Find<TEntity>(filter));
-            foreach (var ent in ents)
+            var entities = new List<TEntity>(this.Find<TEntity>(filter));
+            foreach (var ent in entities)
             {
                 this.Remove(ent);
             }
 
-            return ents;
+            return entities;
         }
 
         public void Erase()
