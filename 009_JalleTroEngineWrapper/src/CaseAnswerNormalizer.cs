@@ -20,7 +20,7 @@ namespace JalleTro.Engine.Wrapper
                     var normalizedPartialDate = FormAnswerNormalizer.NormalizePartialDate(currentAnswer); // HACK I: try parsing partial dates if present
                     // The partial date is first expanded to dd/MM/yyyy, so year-only and
                     // month/year input can be parsed by the default formats.
-                    return (normalizedPartialDate as string).ParseDateWithDefaultFormats();
+                    return normalizedPartialDate.ParseDateWithDefaultFormats();
                 case AttributeDataType.Date:
                     return currentAnswer.ParseDateWithDefaultFormats();
                 case AttributeDataType.Integer:
@@ -56,8 +56,7 @@ namespace JalleTro.Engine.Wrapper
 
             if (isLastElementPhrase)
             {
-                var ret = refUUIDs.Last();
-                return ret;
+                return refUUIDs.Last();
             }
 
             var result = "";

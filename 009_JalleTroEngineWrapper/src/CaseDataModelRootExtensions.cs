@@ -202,8 +202,7 @@ namespace JalleTro.Engine.Wrapper
             {
                 var repeatingIndex = GetRepeatingIndexForNonRepeatingEntity(entityDefinition, caseModel, lifeIndex,
                         life, questionDefinition.Uuid, shouldCreateMissing);
-                var result = GetRepeatingInstanceRoot(life, rulebase, entityDefinition.Uuid, repeatingIndex, shouldCreateMissing, addToQueueAction);
-                return result;
+                return GetRepeatingInstanceRoot(life, rulebase, entityDefinition.Uuid, repeatingIndex, shouldCreateMissing, addToQueueAction);
             }
 
             return null;

@@ -218,8 +218,7 @@ namespace JalleTro.Engine.Wrapper
             var currentLifeEntityContainer = this.ruleEvaluator.DataModelLocator.GetCurrentLifeEntity() as DataEntity;
             // The current life must be a DataEntity, and its child named "product" supplies the
             // benefits. A missing life throws at this call.
-            DataEntityContainer productEntity = currentLifeEntityContainer.GetEntityWithName("product") as DataEntityContainer;
-            return productEntity;
+            return currentLifeEntityContainer.GetEntityWithName("product") as DataEntityContainer;
         }
 
         /// <summary>

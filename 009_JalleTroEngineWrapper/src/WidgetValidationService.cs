@@ -164,8 +164,7 @@ namespace JalleTro.Engine.Wrapper
             var rulebase = rulebaseSyncResult as SyncResult;
             var visibilityList = answerVisibility.GetListOfQuestionsFromSingleVisibility((questionUuid) =>
             {
-                var valid = this.GetValidatorForQuestionUuid(questionUuid) != null;
-                return valid;
+                return this.GetValidatorForQuestionUuid(questionUuid) != null;
             }, caseModel, lifeIndex, rulebase, navigationUuid, answer.GetNavigationIndex());
 
             var errors = new List<DuplicateValidationModel>();

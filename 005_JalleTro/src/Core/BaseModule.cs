@@ -439,8 +439,7 @@ namespace JalleTro.Core
         /// <typeparam name="I">interface which impements the service</typeparam>
         protected I GetInstance<I>() where I : class
         {
-            var instance = LocatorService.Instance<I>();
-            return instance;
+            return LocatorService.Instance<I>();
         }
 
         /// <summary>

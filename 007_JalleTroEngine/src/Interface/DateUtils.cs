@@ -14,8 +14,7 @@ namespace JalleTro.Engine.Interface
         public static DateTime? GetDateWithDefaultFormats(this object input)
         {
             if (input is DateTime) {
-                var date = (DateTime) input;
-                return date;
+                return (DateTime) input;
             }
 
             return input?.ToString().ParseDateWithDefaultFormats(false);
