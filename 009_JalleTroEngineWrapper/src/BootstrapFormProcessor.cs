@@ -362,7 +362,7 @@ namespace JalleTro.Engine.Wrapper
             string lifeRoleUuid = GetQuestionDefinitionUuid(lifeRepeaterDefinition, "lifeRole");
 
             var updatedProductContainer = formModel.FormElements.Single(f => f.Uuid.EqualsInsensitive(productRepeaterDefinition.Uuid)) as FormElementRepeatingContainer;
-            var productEntityDefinition = rulebase.GetRootDataModel().EntityDefinitions.Single(e => ((IdentifiableModel)e).Name.EqualsInsensitive("product"));
+            var productEntityDefinition = rulebase.GetRootDataModel().EntityDefinitions.Single(e => e.Name.EqualsInsensitive("product"));
 
             var oldProductContainer = oldFormElements.GetFormElementWithUuidForList(updatedProductContainer.Uuid) as FormElementRepeatingContainer;
             // Removals and product type changes are applied before the loop below, so products are

@@ -256,7 +256,7 @@ namespace JalleTro.Engine.Wrapper
                         DataEntity entity = child as DataEntity;
                         if (entity != null)
                         {
-                            currentContextEntity = (DataEntity) entity;
+                            currentContextEntity = entity;
                         }
                         // The descent stops once it reaches the shared name. If that name is
                         // empty, the descent runs through the whole definition chain.

@@ -29,7 +29,7 @@ namespace JalleTro.Engine.Wrapper
                 SetVisibleAndAnsweredCount(formModel.FormElements, formModel.Uuid, countModel, rulebase, caseModel, lifeIndex);
                 // With no visible required questions the form counts as complete. Example: 3
                 // answered of 4 visible gives 0.75.
-                double progress = countModel.VisibleCount == 0 ? 1 : (double)countModel.AnsweredCount / (double)countModel.VisibleCount;
+                double progress = countModel.VisibleCount == 0 ? 1 : (double)countModel.AnsweredCount / countModel.VisibleCount;
                 // The cast truncates rather than rounds, so 2 of 3 answered reports 66, and 100 is
                 // reached only when every visible required question is answered.
                 result = (int)(progress * 100);
