@@ -1,4 +1,4 @@
-// Stand in for the Mono.Android namespaces Android.Widget and Android.Telephony: the 012 files import
+// Stand in for the Mono.Android namespaces Android.Widget and Android.Telephony: the module's files import
 // them without using a type from them, so the namespaces only need to exist.
 namespace Android.Widget
 {
