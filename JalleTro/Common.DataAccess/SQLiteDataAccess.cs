@@ -15,7 +15,7 @@ namespace Common.DataAccess
 
         public virtual Action PreKeyAction { get; set; }
         public virtual bool StoreDatetimeAsTicks { get; set; }
-        private readonly SemaphoreSlim mutex = new SemaphoreSlim(1, 1);
+        private readonly object mutex = new object();
 
         public SQLiteDataAccess(IDbConnectionInfoProvider connectionInfo)
         {
@@ -51,7 +51,7 @@ namespace Common.DataAccess
 
 
         /// <summary>
-        /// Every database call goes through one semaphore, so calls on this instance run one at a
+        /// Every database call goes through one lock, so calls on this instance run one at a
         /// time across threads.
         /// </summary>
         public IEnumerable<TEntity> PerformQuery<TEntity>(string query, params object[] args) where TEntity : class, new()
@@ -124,7 +124,7 @@ namespace Common.DataAccess
         }
 
         /// <summary>
-        /// The query is built outside the semaphore but only executed inside it. pageIndex is
+        /// The query is built outside the lock but only executed inside it. pageIndex is
         /// zero-based and pageCount is the number of rows per page.
         /// </summary>
         public IEnumerable<TEntity> GetPaged<TEntity, TKProperty>(int pageIndex, int pageCount,
@@ -177,7 +177,7 @@ namespace Common.DataAccess
         }
 
         /// <summary>
-        /// Find and each Remove take the semaphore separately, so rows can change between the
+        /// Find and each Remove take the lock separately, so rows can change between the
         /// lookup and the deletes.
         /// </summary>
         public IEnumerable<TEntity> Delete<TEntity>(Expression<Func<TEntity, bool>> filter) where TEntity : Entity, new()
@@ -195,6 +195,7 @@ namespace Common.DataAccess
         /// </summary>
         public TEntity RunInTransation<TEntity>(Func<TEntity> action)
         {
+            Monitor.Enter(mutex);
             Connection.BeginTransaction();
             try
             {
@@ -205,6 +206,10 @@ namespace Common.DataAccess
             catch
             {
                 Connection.Rollback();
+            }
+            finally
+            {
+                Monitor.Exit(mutex);
             }
 
             return default(TEntity);
@@ -216,6 +221,7 @@ namespace Common.DataAccess
         /// </summary>
         public void RunInTransation(Action action)
         {
+            Monitor.Enter(mutex);
             Connection.BeginTransaction();
             try
             {
@@ -226,6 +232,10 @@ namespace Common.DataAccess
             {
                 Connection.Rollback();
             }
+            finally
+            {
+                Monitor.Exit(mutex);
+            }
         }
 
         /// <summary>
@@ -234,6 +244,7 @@ namespace Common.DataAccess
         /// </summary>
         public T RunInTransaсtionWithError<T>(Func<T> action)
         {
+            Monitor.Enter(mutex);
             Connection.BeginTransaction();
             try
             {
@@ -245,6 +256,10 @@ namespace Common.DataAccess
             {
                 Connection.Rollback();
                 throw ex;
+            }
+            finally
+            {
+                Monitor.Exit(mutex);
             }
         }
 
@@ -291,7 +306,7 @@ namespace Common.DataAccess
                     conn.ExecuteScalar<int>("PRAGMA cipher_migrate;");
             }));
 
-            // Connection is not yet assigned here, so this semaphore only orders the WAL switch
+            // Connection is not yet assigned here, so this lock only orders the WAL switch
             // against work already running on the current connection.
             RunInMutex(() =>
             {
@@ -350,19 +365,20 @@ namespace Common.DataAccess
         }
 
         /// <summary>
-        /// Release sits in finally so an exception from the action cannot leave the semaphore held
-        /// and block every later call. A null action is allowed.
+        /// Exit sits in finally so an exception from the action cannot leave the lock held and
+        /// block every later call. The lock is re-entrant, so a transaction holds it while its
+        /// action calls the other data methods on the same thread. A null action is allowed.
         /// </summary>
         private void RunInMutex(Action action)
         {
             try
             {
-                mutex.Wait();
+                Monitor.Enter(mutex);
                 action?.Invoke();
             }
             finally
             {
-                mutex.Release();
+                Monitor.Exit(mutex);
             }
         }
 
@@ -370,12 +386,12 @@ namespace Common.DataAccess
         {
             try
             {
-                mutex.Wait();
+                Monitor.Enter(mutex);
                 return action();
             }
             finally
             {
-                mutex.Release();
+                Monitor.Exit(mutex);
             }
         }
 

@@ -159,7 +159,15 @@ namespace JalleTro.Tests
         [Fact]
         public void GetCaseDataModelHoldsAnswersAndCalculatedValues()
         {
-            m.StartWithRulebase();
+            // The life also reads the check-up date through its lifestyle, whose name begins with
+            // "life" (in a rulebase of its own, as calculation dependencies are kept per rulebase uuid).
+            m.StartWithRulebase(rulebase =>
+            {
+                rulebase["rulebaseUuid"] = "rb-life-reads-lifestyle";
+                ((JArray)rulebase.SelectToken("dataModels[0].entityDefinitions[?(@.uuid=='ent-life')].attributeDefinitions")).Add(JObject.Parse(
+                    "{\"uuid\":\"attr-life-checkup-months\",\"name\":\"checkupMonths\",\"attributeType\":\"INTEGER\",\"calculationRule\":{\"type\":\"CALCULATION\"," +
+                    "\"script\":\"context.timeBetween('case.life.lifestyle.lastMedicalCheckup', 'case.sessionDate', 'MONTHS')\",\"attributeDependencies\":[\"attr-lifestyle-last-checkup\"]}}"));
+            });
             var caseId = StartCase();
             Process(caseId, Answer("q-last-checkup", "05/03/2024"));
 
@@ -171,6 +179,7 @@ namespace JalleTro.Tests
             var years = today.Year - 1990 - (today < new DateTime(today.Year, 5, 20) ? 1 : 0);
             Assert.Equal(years, Value(life, "AgeAttained"));
             Assert.Equal(months, Value(life["childEntities"].Single(e => (string)e["name"] == "lifestyle"), "monthsSinceCheckup"));
+            Assert.Equal(months, Value(life, "checkupMonths"));
         }
 
         [Fact]

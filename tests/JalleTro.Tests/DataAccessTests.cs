@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Common.DataAccess;
 using JalleTro.Domain;
 using JalleTro.Persistance.Repositories;
@@ -60,6 +61,26 @@ namespace JalleTro.Tests
                 Assert.Equal("Generic", stored.RulebaseName);
                 Assert.Equal("1.2", stored.RulebaseVersion);
                 Assert.Equal("0cc175b9c0f1b6a831c399e269772661", stored.RulebaseHash);
+            }
+        }
+
+        [Fact]
+        public void AWriteFromAnotherThreadWaitsForATransactionAndOutlivesItsRollback()
+        {
+            using (var dataAccess = new SQLiteDataAccess(new DbConnectionInfoProvider { FilePath = Path.Combine(folder, "transaction.db"), EncryptionKey = "first-key" }))
+            {
+                var other = new Thread(() => dataAccess.Add(new LogErrorLogEntity { ErrorCode = "other thread", TimeStamp = DateTime.UtcNow }));
+
+                dataAccess.RunInTransation(() =>
+                {
+                    dataAccess.Add(new LogErrorLogEntity { ErrorCode = "rolled back", TimeStamp = DateTime.UtcNow });
+                    other.Start();
+                    other.Join(500);
+                    throw new InvalidOperationException();
+                });
+                other.Join();
+
+                Assert.Equal(new[] { "other thread" }, dataAccess.AsEnumerable<LogErrorLogEntity>().Select(e => e.ErrorCode));
             }
         }
     }

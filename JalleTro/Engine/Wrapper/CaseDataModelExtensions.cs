@@ -503,9 +503,8 @@ namespace JalleTro.Engine.Wrapper
                 if (childDataEntity != null && childDataEntity.ChildEntities != null && childDataEntity.ChildEntities.Any())
                 {
                     // The search passes through plain nested entities without using up a level of
-                    // the locator. The deepness argument is left out here, so it resets to 0 for
-                    // the subtree.
-                    var subEntity = GetEntityWithComparison(childDataEntity, compareFunc, indexes);
+                    // the locator, so the subtree keeps the current deepness.
+                    var subEntity = GetEntityWithComparison(childDataEntity, compareFunc, indexes, deepness);
                     if (subEntity != null)
                     {
                         return subEntity;

@@ -23,7 +23,7 @@ namespace JalleTro.Engine.Wrapper
         public static IList<DataEntity> FindContextEntitesByLocator(string locator, DataEntity contextEntity, CaseModel caseModel, int lifeIndex, SyncResult rulebase, bool isForEntitySearch)
         {
             // Locator parts are lowercased here, but entity names are compared case-insensitively
-            // below, so the lowering only affects the Contains lookup.
+            // below, so the lowering changes no match.
             List<string> locatorParts = locator.ToLower().Split('.').ToList();
             // A bare "case" locator short-circuits to the root, whatever the context or life
             // index.
@@ -35,10 +35,10 @@ namespace JalleTro.Engine.Wrapper
 
             List<DataEntity> contextEntities = new List<DataEntity> { currentContextEntity };
             // currentContextEntity can be any entity in the chain. we need to search where int the locator is that entity and search from there.
-            string locatorPart = locatorParts.LastOrDefault(lp => lp.Contains(currentContextEntity.Name.ToLower()));
-            // Matching resumes after the last locator part that contains the start entity's name,
-            // as a substring. If no part contains it, IndexOf returns -1 and the walk starts from
-            // the first part.
+            string locatorPart = locatorParts.LastOrDefault(lp => lp.Split('[', ']').First().Trim().EqualsInsensitive(currentContextEntity.Name));
+            // Matching resumes after the last locator part that names the start entity, brackets
+            // aside. If no part names it, IndexOf returns -1 and the walk starts from the first
+            // part.
             for (int locatorIndex = locatorParts.IndexOf(locatorPart) + 1; locatorIndex < locatorParts.Count; locatorIndex++)
             {
                 // Only the bare name is used for navigation. The bracket text, as in "persons[0]"

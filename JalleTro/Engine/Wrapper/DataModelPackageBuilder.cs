@@ -78,11 +78,11 @@ namespace JalleTro.Engine.Wrapper
 
         private void TryToRestoreEntityName(DataEntity entity, SyncResult rulebase)
         {
-            // Single throws when an entity's definition uuid is not in the rule base. Classifier
+            // An entity whose definition uuid is not in the rule base keeps its name. Classifier
             // resolution can replace both the name and the definition uuid with those of a more
             // specific child definition.
             var curentDataModelEntity =
-                rulebase.GetRootDataModel().EntityDefinitions.Single(e => e.Uuid.EqualsInsensitive(entity.DefinitionUuid)).GetEntityChildByClassifier(rulebase, entity);
+                rulebase.GetRootDataModel().EntityDefinitions.FirstOrDefault(e => e.Uuid.EqualsInsensitive(entity.DefinitionUuid))?.GetEntityChildByClassifier(rulebase, entity);
             if (curentDataModelEntity != null)
             {
                 entity.Name = curentDataModelEntity.Name;

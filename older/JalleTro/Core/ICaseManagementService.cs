@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using JalleTro.Core.CommunicationProtocol;
+using static JalleTro.Core.CommunicationProtocol;
 using Common.Core.Extensions;
 using JalleTro.Domain;
 using JalleTro.Exceptions;

@@ -1,4 +1,4 @@
-using JalleTro.Core.CommunicationProtocol;
+using static JalleTro.Core.CommunicationProtocol;
 using JalleTro.Domain;
 
 namespace JalleTro.Core

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Common.Core.Extensions;
-using JalleTro.Core.CommunicationProtocol;
+using static JalleTro.Core.CommunicationProtocol;
 using JalleTro.Domain;
 using JalleTro.Engine;
 using JalleTro.Engine.Wrapper;
