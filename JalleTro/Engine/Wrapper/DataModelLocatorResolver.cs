@@ -35,7 +35,7 @@ namespace JalleTro.Engine.Wrapper
 
             List<DataEntity> contextEntities = new List<DataEntity> { currentContextEntity };
             // currentContextEntity can be any entity in the chain. we need to search where int the locator is that entity and search from there.
-            string locatorPart = locatorParts.LastOrDefault(lp => lp.Split('[', ']').First().Trim().EqualsInsensitive(currentContextEntity.Name));
+            string locatorPart = locatorParts.LastOrDefault(lp => LocatorUtils.GetElementBeforeRepeater(lp).EqualsInsensitive(currentContextEntity.Name));
             // Matching resumes after the last locator part that names the start entity, brackets
             // aside. If no part names it, IndexOf returns -1 and the walk starts from the first
             // part.
